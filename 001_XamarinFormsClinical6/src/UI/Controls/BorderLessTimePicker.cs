@@ -1,0 +1,20 @@
+/*
+ * Extends TimePicker with a ShowPicker action that other code assigns and invokes; it stays null
+ * until set.
+ */
+using System;
+using Xamarin.Forms;
+using static Xamarin.Forms.Clinical6.UI.Constants.ControlsConstants;
+
+namespace Xamarin.Forms.Clinical6.UI.Controls
+{
+    public class BorderLessTimePicker : TimePicker
+    {
+        public BorderLessTimePicker()
+        {
+        }
+
+        public Action ShowPicker { get; set; }
+
+    }
+}

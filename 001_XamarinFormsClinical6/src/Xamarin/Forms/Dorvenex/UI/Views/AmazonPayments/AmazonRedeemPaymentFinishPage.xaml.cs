@@ -1,0 +1,21 @@
+/*
+ * Final gift-card payment screen, shown without a navigation bar. Unlike the earlier payment
+ * steps, it sets no custom back action.
+ */
+using Xamarin.Forms.Dorvenex.Core.ViewModels;
+using Xamarin.Forms.Xaml;
+
+namespace Xamarin.Forms.Dorvenex.UI.Views.AmazonPayments
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AmazonRedeemPaymentFinishPage : BaseContentPage<AmazonRedeemPaymentFinishViewModel>
+    {
+        #region [Constructor]
+        public AmazonRedeemPaymentFinishPage()
+        {
+            InitializeComponent();
+            NavigationPage.SetHasNavigationBar(this, false);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using System.Windows.Input;
+using System.Threading.Tasks;
+using FormsToolkit;
+using Xamarin.Forms;
+
+using Xamarin.Forms.Clinical6.ViewModels;
+using Xamarin.Forms.Clinical6.Core.Helpers;
+using Xamarin.Forms.Clinical6.Core.Services;
+
+namespace RalveRa.ViewModels
+{
+    public class PasswordExpiredRenderViewModel : PasswordExpiredViewModel
+    {
+        readonly IDeviceInfoService _deviceInfoService;
+
+        public PasswordExpiredRenderViewModel(INavigationService navigationService, IDeviceInfoService deviceInfoService) : base(navigationService)
+        { 
+            _deviceInfoService = deviceInfoService;
+        }
+
+        public string Version => string.Format(AppHelpers.Localized("VersionFormatText"), _deviceInfoService.AppVersion);
+
+        public ICommand PolicyCommand => new Command(async() => await ShowPoliciesAsync());
+
+        async Task ShowPoliciesAsync()
+        {
+            // POLICY
+            var newModel = new AboutViewModel.InitValues { PolicyType = AboutViewModel.PolicyEnum.Policy};
+            await Navigation.PushModal<AboutViewModel, AboutViewModel.InitValues>(newModel);
+        }
+
+        protected override async Task InitImplementation()
+        {
+            await Task.Yield();
+        }
+    }
+}

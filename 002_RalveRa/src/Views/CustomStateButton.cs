@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace RalveRa.Views
+{
+    public class CustomStateButton: Button
+    {
+        public CustomStateButton()
+        {
+        }
+    }
+}
