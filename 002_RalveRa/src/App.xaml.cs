@@ -8,7 +8,6 @@ using Device = Xamarin.Forms.Device;
 using Xamarin.Forms;
 using Xamarin.Forms.Clinical6.Core;
 using Xamarin.Forms.Clinical6.Core.Services;
-using Xamarin.Forms.Clinical6.Messages;
 using Xamarin.Forms.Clinical6.ViewModels;
 using Settings = Xamarin.Forms.Clinical6.Core.Helpers.Settings;
 using AppHelpers = Xamarin.Forms.Clinical6.Core.Helpers.AppHelpers;

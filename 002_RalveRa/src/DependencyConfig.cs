@@ -1,5 +1,6 @@
 using Autofac;
 using Xamarin.Forms.Clinical6.UI;
+using UI = Xamarin.Forms.Clinical6.UI;
 using RalveRa.ViewModels;
 
 using Xamarin.Forms.Clinical6.Core.ViewModels;

@@ -1,26 +1,15 @@
 using FFImageLoading.Forms;
-using FormsToolkit;
 using RalveRa.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Clinical6;
-using Xamarin.Forms.Clinical6.Resources.StringResources;
 using Xamarin.Forms.Clinical6.UI.Views;
 using Xamarin.Forms.Xaml;
 
 namespace RalveRa
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomePage : BaseContentPage<MyTasksRenderViewModel>
 	{
-		public HomePage()
-		{
-			this.BindingContext = new MyTasksRenderViewModel();
-
-			InitializeComponent();
-
-		}
-
 		private ViewCell CreateFlowCell()
 		{
 			var cell = new ViewCell { Height = 400d };

@@ -17,6 +17,7 @@ namespace RalveRa
             IconImageSource = "iconTaskMaterial";
 
             InitializeComponent();
+            tasksList.ItemTemplate = new DataTemplate(CreateFlowCell);
 
             NavigationPage.SetHasNavigationBar(this, false);
         }

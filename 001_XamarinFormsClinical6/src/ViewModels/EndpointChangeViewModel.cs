@@ -33,7 +33,7 @@ namespace Xamarin.Forms.Clinical6.ViewModels
 		public EndpointChangeViewModel(INavigationService navigationService, ICacheService cacheService) : base(navigationService)
 		{
 			_cacheService = cacheService;
-			LoadDataAction = new ActionTracker(LoadDataActionTask, OnException: OnPop);
+			LoadDataAction = new ActionTracker(LoadDataActionTask, onError: OnPop);
 		}
 
 

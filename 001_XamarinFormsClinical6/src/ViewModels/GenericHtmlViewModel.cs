@@ -21,7 +21,7 @@ namespace Xamarin.Forms.Clinical6.ViewModels
 
 		public GenericHtmlViewModel(INavigationService navigationService) : base(navigationService)
 		{
-			LoadDataAction = new ActionTracker(LoadDataActionTask, OnException: OnPop);
+			LoadDataAction = new ActionTracker(LoadDataActionTask, onError: OnPop);
 		}
 		private async Task OnPop(Exception arg)
 		{

@@ -17,8 +17,8 @@ namespace Xamarin.Forms.Clinical6.ViewModels
         public LockedViewModel(INavigationService navigationService, IDeviceInfoService deviceInfoService) : base(navigationService)
         {
             _deviceInfoService = deviceInfoService;
-            ReturnToSignInAction = new ActionTracker(ReturnToSignInTask, OnException: ActionTracker.IgnoreErrors);
-            ResetPasswordAction = new ActionTracker(ResetPasswordInTask, OnException: ActionTracker.IgnoreErrors);
+            ReturnToSignInAction = new ActionTracker(ReturnToSignInTask, onError: ActionTracker.IgnoreErrors);
+            ResetPasswordAction = new ActionTracker(ResetPasswordInTask, onError: ActionTracker.IgnoreErrors);
         }
 
         public string AppVersion => string.Format(AppHelpers.Localized("VersionFormatText"), _deviceInfoService.AppVersion);

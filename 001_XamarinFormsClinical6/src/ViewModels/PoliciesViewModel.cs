@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Akavache;
 using Clinical6SDK;
 using Clinical6SDK.Helpers;
 using Clinical6SDK.Models;
@@ -10,10 +9,7 @@ using Xamarin.Forms.Clinical6.Core.Helpers;
 using Xamarin.Forms.Clinical6.Core.Services;
 using Xamarin.Forms.Clinical6.Core.ViewModels;
 using Xamarin.Forms.Clinical6.Helpers;
-using Xamarin.Forms.Clinical6.Resx;
-using Xamarin.Forms.Clinical6.Services;
 using Xamarin.Forms.Clinical6.Views;
-using ClientSingleton = global::ClientSingleton;
 
 namespace Xamarin.Forms.Clinical6.ViewModels
 {
@@ -164,7 +160,7 @@ namespace Xamarin.Forms.Clinical6.ViewModels
 
         private async Task<User> UpdateUserProfile(User profile)
         {
-            var service = new JsonApiHttpService();
+            var service = new JsonApiHttpService { BaseUrl = EnvironmentConfig.ApiRoot, AuthToken = await _cacheService.GetAuthToken() };
 
             int? userId = await _cacheService.GetUserId();
 
@@ -172,7 +168,8 @@ namespace Xamarin.Forms.Clinical6.ViewModels
                     'data' : {
                                 'type' : 'mobile_users',
                                 'attributes' :  {'terms_of_use_accepted':true,'privacy_policy_accepted':true,'anti_spam_accepted':true}
-                    }";
+                    }
+                }";
             return await service.Update<User>(json, new Clinical6SDK.Services.Requests.Options()
             {
                 Url = $"/v3/mobile_users/{userId}"

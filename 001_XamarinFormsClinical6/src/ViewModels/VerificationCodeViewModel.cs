@@ -10,7 +10,6 @@ using Xamarin.Forms.Clinical6.Core.Services;
 using Xamarin.Forms.Clinical6.Core.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms.Clinical6.Views;
-using ClientSingleton = global::ClientSingleton;
 
 namespace Xamarin.Forms.Clinical6.ViewModels
 {

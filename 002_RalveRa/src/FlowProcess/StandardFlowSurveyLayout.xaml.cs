@@ -1,5 +1,4 @@
 using FFImageLoading.Forms;
-using FormsToolkit;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;

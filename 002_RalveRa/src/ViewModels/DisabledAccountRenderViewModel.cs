@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Clinical6;
 using Xamarin.Forms.Clinical6.Core.Services;
-using Xamarin.Forms.Clinical6.Pages;
 using Xamarin.Forms.Clinical6.ViewModels;
 
 namespace RalveRa.ViewModels

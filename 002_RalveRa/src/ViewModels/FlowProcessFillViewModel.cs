@@ -4,21 +4,15 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Clinical6.Core;
 using Xamarin.Forms.Clinical6.Core.Helpers;
-using Xamarin.Forms.Clinical6.Core.Services.Validation;
 using Xamarin.Forms.Clinical6.Core.ViewModels;
 using Clinical6SDK.Services;
 using Clinical6SDK.Models;
 using Clinical6SDK.Services.Requests;
-using Xamarin.Forms.Clinical6.Core.Services.Cache;
-using Xamarin.Forms.Clinical6.Core.Exceptions;
-using RalveRa.Services.Pages;
 using Xamarin.Forms.Clinical6.UI.Controls;
 using Xamarin.Forms.Clinical6.Core.Models;
-using RalveRa.Validators;
 using Xamarin.Forms.Clinical6.Core.Services;
 using RalveRa.Models;
 using Xamarin.Essentials;
-using RalveRa.Messages;
 
 namespace RalveRa.ViewModels
 {

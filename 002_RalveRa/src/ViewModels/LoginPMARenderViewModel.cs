@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Clinical6SDK.Models;
-using Clinical6SDK.Models.Responses;
 using Clinical6SDK.Services;
 using JsonApiSerializer.JsonApi;
 using Xamarin.Forms;
@@ -12,7 +11,6 @@ using Xamarin.Forms.Clinical6.Core.Helpers;
 using Xamarin.Essentials;
 using Xamarin.Forms.Clinical6.Core.Models.Responses;
 using Xamarin.Forms.Clinical6.ViewModels;
-using Xamarin.Forms.Clinical6.ViewModels.Custom;
 
 namespace RalveRa.ViewModels
 {

@@ -1,11 +1,11 @@
 using System;
 using Clinical6SDK.Helpers;
+using Device = Xamarin.Forms.Device;
 using Clinical6SDK.Models;
 using Clinical6SDK.Services;
 using Clinical6SDK.Services.Requests;
 using Clinical6SDK.Common.Exceptions;
 using RalveRa.Models;
-using FormsToolkit;
 using Clinical6SDK;
 using Xamarin.Forms;
 using Xamarin.Forms.Clinical6;
@@ -647,7 +647,7 @@ namespace RalveRa.ViewModels
 
                         await LoadData(SiteMember);
                     };
-                    initValues.CallBackOnFlowSubmited += async (FlowProcess obj) =>
+                    initValues.CallBackOnFlowSubmited += async (Xamarin.Forms.Clinical6.Core.ViewModels.FlowProcess obj) =>
                     {
                         IsLoading = true;
                         flowItem.Task.FlowDataGroup = obj.FlowDataGroup;

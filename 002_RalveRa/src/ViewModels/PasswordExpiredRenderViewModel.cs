@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Input;
 using System.Threading.Tasks;
-using FormsToolkit;
 using Xamarin.Forms;
 
 using Xamarin.Forms.Clinical6.ViewModels;

@@ -12,7 +12,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms.Clinical6.Core.Helpers;
 using Xamarin.Forms.Clinical6.Core.Models;
 using Xamarin.Forms.Clinical6.Core.Services;
-using Xamarin.Forms.Clinical6.Services;
 using Xamarin.Forms.Clinical6.ViewModels;
 using Xamarin.Forms.Clinical6.UI;
 using Xamarin.Forms.Clinical6.UI.Views;

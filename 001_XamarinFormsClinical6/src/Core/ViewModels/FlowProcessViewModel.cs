@@ -12,8 +12,6 @@ using Xamarin.Forms.Clinical6.Helpers;
 using Xamarin.Forms.Clinical6.UI.Controls;
 using Xamarin.Forms.Internals;
 
-using Xamarin.Forms.Clinical6.Constant;
-
 namespace Xamarin.Forms.Clinical6.Core.ViewModels
 {
 	public class FlowProcessViewModel : BaseViewModel<FlowProcessInitValues>
@@ -274,17 +272,17 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 			Application.Current.SavePropertiesAsync ();
 			LoadFlowAction = new ActionTracker(
 	 LoadFlow,
-	 handleError: HandleError);
+	 onError: HandleError);
 			GoBackAction = new ActionTracker(
 				 GoBack,
-				 handleError: HandleError);
+				 onError: HandleError);
 			GoForwardAction = new ActionTracker<string>(
 				 GoForward,
-				handleError: HandleError);
+				onError: HandleError);
 
 			GoForwardContinueAction = new ActionTracker<string>(
 				 GoForward,
-				handleError: HandleError);
+				onError: HandleError);
 			AnyBusy = new MultiBusyTracker(LoadFlowAction, GoBackAction, GoForwardAction, GoForwardContinueAction);
 		}
 

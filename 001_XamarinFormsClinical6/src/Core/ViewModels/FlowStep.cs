@@ -6,8 +6,6 @@ using Xamarin.Forms.Clinical6.Core.Helpers;
 using System.ComponentModel;
 using Humanizer;
 using Xamarin.Forms.Clinical6.Core.Models;
-using Xamarin.Forms.Clinical6.UI.Pages.Components;
-using Xamarin.Forms.Clinical6.UI.Utilities;
 
 namespace Xamarin.Forms.Clinical6.Core.ViewModels
 {

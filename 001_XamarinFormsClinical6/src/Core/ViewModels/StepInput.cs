@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xamarin.Forms.Clinical6.Core.Helpers;
 using Xamarin.Forms.Clinical6.Core.Models;
-using Xamarin.Forms.Clinical6.UI.Pages.Components;
+using Clinical6SDK.Models;
 using Xamarin.Forms.Xaml;
 
 namespace Xamarin.Forms.Clinical6.Core.ViewModels

@@ -4,7 +4,6 @@
  */
 using System;
 using Xamarin.Forms;
-using static Xamarin.Forms.Clinical6.UI.Constants.ControlsConstants;
 
 namespace Xamarin.Forms.Clinical6.UI.Controls
 {

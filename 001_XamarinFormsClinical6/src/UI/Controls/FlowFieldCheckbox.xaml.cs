@@ -4,19 +4,16 @@
  * binding context, copies Title into Label once, and then binds IsChecked. Because of that order,
  * later title changes are not shown, while check changes flow both ways.
  */
-using Clinical6SDK.API;
 using Clinical6SDK.Helpers;
 using Clinical6SDK.Models;
 using Xamarin.Forms.Clinical6.Core.Helpers;
 using Xamarin.Forms.Clinical6.Core.Models;
 using Xamarin.Forms.Clinical6.Core.ViewModels;
-using Xamarin.Forms.Clinical6.UI.Skins;
 using Xamarin.Forms.Clinical6.UI.Views;
 using Xamarin.Forms.Xaml;
 namespace Xamarin.Forms.Clinical6.UI.Controls;
 
 
-[XamlFilePath("UI/Controls/FlowFieldCheckbox.xaml")]
 public partial class FlowFieldCheckbox : ContentView
 {
 	public static readonly BindableProperty LabelProperty =

@@ -10,19 +10,16 @@
 using System;
 using System.Linq;
 using Clinical6SDK;
-using Clinical6SDK.API;
 using Clinical6SDK.Helpers;
 using Clinical6SDK.Models;
 using Xamarin.Forms.Clinical6.Core.Helpers;
 using Xamarin.Forms.Clinical6.Core.Models;
 using Xamarin.Forms.Clinical6.Core.ViewModels;
-using Xamarin.Forms.Clinical6.UI.Skins;
 using Xamarin.Forms.Clinical6.UI.Views;
 using Xamarin.Forms.Xaml;
 namespace Xamarin.Forms.Clinical6.UI.Controls;
 
 
-[XamlFilePath("UI/Controls/FlowFieldDatePicker.xaml")]
 public partial class FlowFieldDatePicker : FlowFieldGroup
 {
 	/// <summary>

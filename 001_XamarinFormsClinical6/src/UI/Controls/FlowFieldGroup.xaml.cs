@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Clinical6SDK.Models;
 using Xamarin.Forms.Clinical6.Core;
 using Xamarin.Forms.Clinical6.Core.Helpers;
 using Xamarin.Forms.Clinical6.Core.ViewModels;
@@ -145,7 +146,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
 
                 }
 
-                string htmlstyle = string.Format("font-size: 15px; color: {0}; font-family: {1} !important", "{2}", "'Roboto-Regular', 'Roboto', sans-serif");
+                string htmlstyle = string.Format("font-size: 15px; color: {0}; font-family: {1} !important", strColor, "'Roboto-Regular', 'Roboto', sans-serif");
                 return string.Format("<div style=\"{0}\">{1}</div>", htmlstyle, Body, strColor);
             }
         }

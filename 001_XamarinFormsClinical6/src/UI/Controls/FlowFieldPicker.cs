@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Clinical6SDK.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms.Clinical6.Core.Helpers;
 using Xamarin.Forms.Clinical6.Core.ViewModels;

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Clinical6SDK.Models;
 using Xamarin.Forms.Clinical6.Core.ViewModels;
 
 namespace Xamarin.Forms.Clinical6.UI.Controls

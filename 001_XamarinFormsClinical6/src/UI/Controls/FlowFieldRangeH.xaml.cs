@@ -5,6 +5,7 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
 using System.Text.RegularExpressions;
 using System.Linq;
+using Clinical6SDK.Models;
 
 namespace Xamarin.Forms.Clinical6.UI.Controls
 {

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using Xamarin.Forms.Clinical6.Core.Helpers;
 using Xamarin.Forms.Clinical6.Core.ViewModels;
-using Xamarin.Forms.Clinical6.Effects;
+using Clinical6SDK.Models;
 using Xamarin.Forms.Clinical6.Helpers;
 using Xamarin.Forms.Xaml;
 

@@ -5,7 +5,6 @@ using Xamarin.Forms.Clinical6.Core;
 using Xamarin.Forms.Clinical6.Core.Helpers;
 using Xamarin.Forms.Clinical6.Core.Services;
 using Xamarin.Forms.Clinical6.Core.ViewModels;
-using Xamarin.Forms.Clinical6.Services;
 
 namespace Xamarin.Forms.Clinical6.ViewModels.Login
 {

@@ -1,25 +1,22 @@
 #region Using
 
-using ApiSdk.Services;
+using Clinical6SDK.Services;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using System;
 using System.Linq;
 using System.Reactive.Linq;
-using Xamarin.Forms.Dorvenex.Core.Constants;
 using Xamarin.Essentials;
-using Xamarin.Forms.Dorvenex.Core.Helpers;
-using Xamarin.Forms.Dorvenex.Core.ViewModels;
-using Xamarin.Forms.Dorvenex.UI.Models;
-using Xamarin.Forms.Dorvenex.UI.Renderers;
-using Xamarin.Forms.ClinicalApiModels;
+using Xamarin.Forms.Clinical6.Core.Helpers;
+using Xamarin.Forms.Clinical6.Core.ViewModels;
+using Clinical6SDK.Models;
 using Xamarin.Forms.PlatformConfiguration.TizenSpecific;
 using Xamarin.Forms.Xaml;
 using System.Text.RegularExpressions;
 
 #endregion
 
-namespace Xamarin.Forms.Dorvenex.UI.Controls
+namespace Xamarin.Forms.Clinical6.UI.Controls
 {
     public partial class FlowFieldRangeV : FlowFieldGroup
     {

@@ -8,10 +8,10 @@ using System;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
-using Xamarin.Forms.Dorvenex.Core.ViewModels;
+using Xamarin.Forms.Clinical6.Core.ViewModels;
 using Xamarin.Forms.Xaml;
 
-namespace Xamarin.Forms.Dorvenex.UI.Controls
+namespace Xamarin.Forms.Clinical6.UI.Controls
 {
     public class VerticalStepSlider : Slider
     {

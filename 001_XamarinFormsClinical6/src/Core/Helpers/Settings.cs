@@ -1,0 +1,36 @@
+/*
+ * The app's small settings: strings and flags kept on the phone's preferences.
+ */
+using Xamarin.Essentials;
+
+namespace Xamarin.Forms.Clinical6.Core.Helpers
+{
+    public static class Settings
+    {
+        public static string GetProperty(string key)
+        {
+            return Preferences.Get(key, null);
+        }
+
+        public static void SetProperty(string key, string value)
+        {
+            Preferences.Set(key, value);
+        }
+
+        public static bool GetBoleanProperty(string key)
+        {
+            return bool.TryParse(GetProperty(key), out var value) && value;
+        }
+
+        public static void SetBoleanProperty(string key, bool value)
+        {
+            SetProperty(key, value.ToString());
+        }
+
+        public static bool PinFlagMigrationComplete
+        {
+            get => GetBoleanProperty(nameof(PinFlagMigrationComplete));
+            set => SetBoleanProperty(nameof(PinFlagMigrationComplete), value);
+        }
+    }
+}

@@ -1,0 +1,257 @@
+/*
+ * The study API stand-in: the study endpoints of a signed-in user: its site (location, contacts),
+ * its tasks (sub task occurrences with their flows, definitions and drafts), flows, and
+ * notifications.
+ */
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+
+namespace Clinical6Server
+{
+    public static partial class StudyServer
+    {
+        static readonly string[] TaskStatuses = { "pending", "in_progress", "completed", "expired", "skipped" };
+
+        static void MapStudy(WebApplication app)
+        {
+            app.MapGet("/v3/mobile_users/{id}/sites", UserSites);
+            app.MapGet("/v3/trials/sites/{id}", GetSite);
+            app.MapGet("/v3/trials/sites/{id}/site_contacts", SiteContacts);
+            app.MapGet("/v3/trials/site_members/{id}/study/sub_task_occurrences", Tasks);
+            app.MapPatch("/v3/sub_task_occurrences/{id}", UpdateTask);
+            app.MapGet("/v3/data_collection/flows/{id}", GetFlow);
+            app.MapGet("/v3/mobile_users/{id}/notifications", Notifications);
+            app.MapPatch("/v3/notifications/{id}", UpdateNotification);
+        }
+
+        static IResult UserSites(string id, HttpContext context, Study study)
+        {
+            lock (study.Sync)
+            {
+                var error = Owner(context, study, id, out var user);
+                if (error != null)
+                {
+                    return error;
+                }
+                var sites = study.Sites.Where(s => s.Id == user.SiteMember.SiteId).ToList();
+                return JsonApi.Document(JsonApi.Array(sites.Select(JsonApi.Site)), sites.Select(s => JsonApi.Location(s.Location)));
+            }
+        }
+
+        // The site with the id, when it is the signed-in user's; else the error to answer.
+        static IResult OwnSite(string id, HttpContext context, Study study, out Site site)
+        {
+            site = null;
+            var user = SignedIn(context, study);
+            if (user == null)
+            {
+                return JsonApi.SignInNeeded();
+            }
+            var found = study.Sites.FirstOrDefault(s => s.Id.ToString() == id);
+            if (found == null)
+            {
+                return JsonApi.NotFound($"Site {id}");
+            }
+            if (found.Id != user.SiteMember.SiteId)
+            {
+                return JsonApi.Forbidden();
+            }
+            site = found;
+            return null;
+        }
+
+        static IResult GetSite(string id, HttpContext context, Study study)
+        {
+            lock (study.Sync)
+            {
+                return OwnSite(id, context, study, out var site) ?? JsonApi.Document(JsonApi.Site(site), new[] { JsonApi.Location(site.Location) });
+            }
+        }
+
+        static IResult SiteContacts(string id, HttpContext context, Study study)
+        {
+            lock (study.Sync)
+            {
+                return OwnSite(id, context, study, out var site) ?? JsonApi.Document(JsonApi.Array(site.Contacts.Select(JsonApi.Contact)));
+            }
+        }
+
+        // A site member's tasks, kept to those the filters[...] of the query allow.
+        static IResult Tasks(string id, HttpContext context, Study study)
+        {
+            lock (study.Sync)
+            {
+                var self = SignedIn(context, study);
+                if (self == null)
+                {
+                    return JsonApi.SignInNeeded();
+                }
+                var owner = study.Users.FirstOrDefault(u => u.SiteMember.Id.ToString() == id);
+                if (owner == null)
+                {
+                    return JsonApi.NotFound($"Site member {id}");
+                }
+                if (owner != self)
+                {
+                    return JsonApi.Forbidden();
+                }
+                var root = Root(context.Request);
+                var tasks = owner.Tasks.Where(t =>
+                {
+                    var definition = study.DefinitionById(t.DefinitionId);
+                    return Matches(context.Request.Query, JsonApi.Occurrence(t, definition), definition == null ? null : JsonApi.Definition(definition, root));
+                }).ToList();
+                return JsonApi.Document(
+                    JsonApi.Array(tasks.Select(t => JsonApi.Occurrence(t, study.DefinitionById(t.DefinitionId)))),
+                    tasks.SelectMany(t => JsonApi.OccurrenceIncluded(t, study, root)));
+            }
+        }
+
+        // filters[name]=value tests the task's attribute, filters[sub_task_definition][name]=value its definition's;
+        // a value may list several choices split by commas; a filter on an attribute they do not have is left out.
+        static bool Matches(IQueryCollection query, JsonObject task, JsonObject definition)
+        {
+            foreach (var pair in query)
+            {
+                var match = Regex.Match(pair.Key, @"^filters\[(\w+)\](?:\[(\w+)\])?$");
+                if (!match.Success)
+                {
+                    continue;
+                }
+                var nested = match.Groups[2].Success;
+                var resource = nested ? (match.Groups[1].Value == "sub_task_definition" ? definition : null) : task;
+                var name = nested ? match.Groups[2].Value : match.Groups[1].Value;
+                if (resource?["attributes"] is not JsonObject attributes || !attributes.ContainsKey(name))
+                {
+                    continue;
+                }
+                var actual = attributes[name]?.ToString() ?? "null";
+                if (!pair.Value.SelectMany(v => v.Split(',')).Any(v => string.Equals(v.Trim(), actual, StringComparison.OrdinalIgnoreCase)))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        static async Task<IResult> UpdateTask(string id, HttpContext context, Study study)
+        {
+            var attributes = await Attributes(context.Request);
+            if (attributes == null)
+            {
+                return BadBody();
+            }
+            lock (study.Sync)
+            {
+                var self = SignedIn(context, study);
+                if (self == null)
+                {
+                    return JsonApi.SignInNeeded();
+                }
+                var owner = study.Users.FirstOrDefault(u => u.Tasks.Any(t => t.Id.ToString() == id));
+                if (owner == null)
+                {
+                    return JsonApi.NotFound($"Task {id}");
+                }
+                if (owner != self)
+                {
+                    return JsonApi.Forbidden();
+                }
+                var task = owner.Tasks.First(t => t.Id.ToString() == id);
+                if (attributes.ContainsKey("status"))
+                {
+                    var status = Text(attributes, "status");
+                    if (!TaskStatuses.Contains(status))
+                    {
+                        return JsonApi.Error(422, "invalid_status", $"A task's status is one of: {string.Join(", ", TaskStatuses)}");
+                    }
+                    task.Status = status;
+                }
+                return JsonApi.Document(JsonApi.Occurrence(task, study.DefinitionById(task.DefinitionId)), JsonApi.OccurrenceIncluded(task, study, Root(context.Request)));
+            }
+        }
+
+        // id is the flow's id or its permanent link.
+        static IResult GetFlow(string id, HttpContext context, Study study)
+        {
+            lock (study.Sync)
+            {
+                if (SignedIn(context, study) == null)
+                {
+                    return JsonApi.SignInNeeded();
+                }
+                var flow = study.Flows.FirstOrDefault(f => f.Id.ToString() == id || f.PermanentLink == id);
+                return flow == null ? JsonApi.NotFound($"Flow {id}") : JsonApi.Document(JsonApi.Flow(flow));
+            }
+        }
+
+        // The user's notifications, newest first; state[]=... (or state=...) keeps those in the states named.
+        static IResult Notifications(string id, HttpContext context, Study study)
+        {
+            lock (study.Sync)
+            {
+                var error = Owner(context, study, id, out var user);
+                if (error != null)
+                {
+                    return error;
+                }
+                var query = context.Request.Query;
+                var states = query["state[]"].Concat(query["state"]).Concat(query["filters[state]"]).SelectMany(s => s.Split(',')).ToList();
+                var notifications = user.Notifications
+                    .Where(n => states.Count == 0 || states.Contains(n.State))
+                    .OrderByDescending(n => n.CreatedAt);
+                return JsonApi.Document(JsonApi.Array(notifications.Select(JsonApi.Notification)));
+            }
+        }
+
+        // Marks a notification read (read_at) or archived (archived_at, or state "archived").
+        static async Task<IResult> UpdateNotification(string id, HttpContext context, Study study)
+        {
+            var attributes = await Attributes(context.Request);
+            if (attributes == null)
+            {
+                return BadBody();
+            }
+            lock (study.Sync)
+            {
+                var self = SignedIn(context, study);
+                if (self == null)
+                {
+                    return JsonApi.SignInNeeded();
+                }
+                var owner = study.Users.FirstOrDefault(u => u.Notifications.Any(n => n.Id.ToString() == id));
+                if (owner == null)
+                {
+                    return JsonApi.NotFound($"Notification {id}");
+                }
+                if (owner != self)
+                {
+                    return JsonApi.Forbidden();
+                }
+                var notification = owner.Notifications.First(n => n.Id.ToString() == id);
+                if (attributes.ContainsKey("read_at"))
+                {
+                    notification.ReadAt = DateOf(attributes, "read_at");
+                }
+                if (attributes.ContainsKey("archived_at"))
+                {
+                    notification.ArchivedAt = DateOf(attributes, "archived_at");
+                    notification.State = notification.ArchivedAt == null ? "pending" : "archived";
+                }
+                if (attributes.ContainsKey("state"))
+                {
+                    notification.State = Text(attributes, "state");
+                    if (notification.State == "archived")
+                    {
+                        notification.ArchivedAt ??= DateTimeOffset.UtcNow;
+                    }
+                    else
+                    {
+                        notification.ArchivedAt = null;
+                    }
+                }
+                return JsonApi.Document(JsonApi.Notification(notification));
+            }
+        }
+    }
+}
