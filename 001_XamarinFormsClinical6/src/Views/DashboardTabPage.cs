@@ -4,6 +4,7 @@
  */
 using System;
 using System.Linq;
+using Xamarin.Forms.Clinical6.Core.ViewModels;
 using Xamarin.Forms.Clinical6.UI;
 
 namespace Xamarin.Forms.Clinical6.Views
@@ -18,6 +19,20 @@ namespace Xamarin.Forms.Clinical6.Views
             if (DependencyConfig.HomeViewModel != null)
                 Children.Add((Page)Activator.CreateInstance(DependencyConfig.ViewModelPages[DependencyConfig.HomeViewModel]));
             Children.Add(new AlertsPage());
+        }
+
+        bool _initialized;
+
+        // The tabs' view models start once, when the dashboard first shows, as pushed pages' do.
+        protected override async void OnAppearing()
+        {
+            base.OnAppearing();
+            if (_initialized)
+                return;
+            _initialized = true;
+            foreach (var page in Children.ToList())
+                if (page.BindingContext is BaseViewModel viewModel)
+                    await viewModel.Init();
         }
 
         public static string GetBadgeText(BindableObject page) => (string)page.GetValue(BadgeTextProperty);
