@@ -270,8 +270,13 @@ namespace PhoneHost
             dialogs.Add(dialog);
         }
 
+        bool disposed;
+
         public void Dispose()
         {
+            if (disposed)
+                return;
+            disposed = true;
             try
             {
                 Loop.Invoke(() =>

@@ -18,9 +18,9 @@ namespace RalveRa.ViewModels
             _deviceInfoService = deviceInfoService;
         }
 
-        public string Version => string.Format(AppHelpers.Localized("VersionFormatText"), _deviceInfoService.AppVersion);
+        public string AppVersion => string.Format(AppHelpers.Localized("VersionFormatText"), _deviceInfoService.AppVersion);
 
-        public ICommand PolicyCommand => new Command(async() => await ShowPoliciesAsync());
+        public ICommand OnPolicyCommand => new Command(async() => await ShowPoliciesAsync());
 
         async Task ShowPoliciesAsync()
         {
