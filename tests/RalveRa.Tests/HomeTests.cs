@@ -1,0 +1,109 @@
+/*
+ * Home after sign-in: the participant's tasks and site card, contacting the site, refreshes,
+ * the alerts badge and the phone's registration.
+ */
+using System;
+using System.Linq;
+using Xunit;
+
+namespace RalveRa.Tests
+{
+    public class HomeTests : StudyAppTest
+    {
+        const string Email = "active@study.example";
+
+        public HomeTests(ServerFixture server) : base(server)
+        {
+        }
+
+        string SignIn(string email = Email)
+        {
+            Start();
+            Do("type Email " + email);
+            Do("type Password Passw0rd!");
+            return Do("tap Sign in");
+        }
+
+        [Fact]
+        public void HomeShowsTheOpenTasksAndTheSite()
+        {
+            var screen = SignIn();
+
+            Assert.Contains(string.Format(T("HomeWelcome"), "Alex"), screen);
+            Assert.Contains(string.Format(T("HomeWeek"), 5, 12), screen);
+            var user = Study.User(Email);
+            var open = user.Tasks.Select(t => Study.DefinitionById(t.DefinitionId))
+                .Where((d, i) => user.Tasks[i].Status != "completed" && !d.SystemExecuted && !d.SiteUserExecuted && d.ShowInPma).ToList();
+            Assert.Contains(string.Format(T("HomeYouHaveActivities"), open.Count), screen);
+            Assert.All(open, d => Assert.Contains("- " + d.Title + " | " + d.Body + " | (" + d.Button + ")", screen));
+            var site = Study.Sites.Single();
+            var contact = site.Contacts.Single(c => c.IsPrimaryContact);
+            Assert.Contains(site.Name, screen);
+            Assert.Contains(site.Location.City, screen);
+            Assert.Contains(contact.FirstName + ", " + contact.LastName, screen);
+            Assert.Contains(contact.Phone, screen);
+            Assert.Contains(contact.Email, screen);
+        }
+
+        [Fact]
+        public void ContactOpensAMailToTheSite()
+        {
+            SignIn();
+            var screen = Do("tap " + T("ContactPageViewText"));
+
+            var contact = Study.Sites.Single().Contacts.Single(c => c.IsPrimaryContact);
+            Assert.Contains("* opened mailto:" + contact.Email, screen);
+        }
+
+        [Fact]
+        public void HomeRefreshesEveryTenSeconds()
+        {
+            SignIn();
+            Study.AddTask(Email, 2, title: "Extra questionnaire");
+            Study.AddNotification(Email, "New message", "Please call your site.");
+
+            var screen = Do("wait 11");
+            Assert.Contains(string.Format(T("HomeYouHaveActivities"), 3), screen);
+            Assert.Contains("[" + T("AlertsText") + " (3)]", screen);
+        }
+
+        [Fact]
+        public void AlertsTabShowsTheUnreadCount()
+        {
+            var screen = SignIn();
+
+            var unread = Study.User(Email).Notifications.Count(n => n.ChannelType == "api" && n.ReadAt == null && n.ArchivedAt == null);
+            Assert.Contains("[" + T("AlertsText") + " (" + unread + ")]", screen);
+            Assert.Contains(Study.User(Email).Notifications.First(n => n.ArchivedAt == null).Title, Do("tap " + T("AlertsText")));
+        }
+
+        [Fact]
+        public void HomeRegistersThePhonesPushTokenAndTimeZone()
+        {
+            SignIn();
+
+            Assert.Contains(Xamarin.Essentials.Preferences.Get("PushDevicetoken", null), Study.PushIds(Email));
+            Assert.Equal(TimeZoneInfo.Local.Id, Study.User(Email).Profile.TimeZone);
+        }
+
+        [Fact]
+        public void ConsentRequiredParticipantSeesTheConsentTextInsteadOfTasks()
+        {
+            var user = Study.User("consent@study.example");
+            user.TermsOfUseAcceptedAt = user.PrivacyPolicyAcceptedAt = user.AntiSpamPolicyAcceptedAt = DateTimeOffset.UtcNow;
+            var screen = SignIn("consent@study.example");
+
+            Assert.Contains(T("HomePageConsentDescription"), screen);
+            Assert.DoesNotContain("- ", screen);
+        }
+
+        [Fact]
+        public void WithdrawnParticipantIsSentToTheDisabledAccountPage()
+        {
+            SignIn();
+            Study.SetAccountState(Email, "withdrawn");
+
+            Assert.Contains(T("InactiveAccountDescription"), Do("wait 11"));
+        }
+    }
+}
