@@ -363,19 +363,10 @@ namespace Clinical6Server
             }
             lock (study.Sync)
             {
-                var self = SignedIn(context, study);
-                if (self == null)
+                var error = Owner(context, study, self => study.Users.FirstOrDefault(u => u.Profile.Id.ToString() == id), $"Profile {id}", out var owner);
+                if (error != null)
                 {
-                    return JsonApi.SignInNeeded();
-                }
-                var owner = study.Users.FirstOrDefault(u => u.Profile.Id.ToString() == id);
-                if (owner == null)
-                {
-                    return JsonApi.NotFound($"Profile {id}");
-                }
-                if (owner != self)
-                {
-                    return JsonApi.Forbidden();
+                    return error;
                 }
                 if (attributes.ContainsKey("time_zone"))
                 {

@@ -81,19 +81,10 @@ namespace Clinical6Server
         {
             lock (study.Sync)
             {
-                var self = SignedIn(context, study);
-                if (self == null)
+                var error = Owner(context, study, self => study.Users.FirstOrDefault(u => u.SiteMember.Id.ToString() == id), $"Site member {id}", out var owner);
+                if (error != null)
                 {
-                    return JsonApi.SignInNeeded();
-                }
-                var owner = study.Users.FirstOrDefault(u => u.SiteMember.Id.ToString() == id);
-                if (owner == null)
-                {
-                    return JsonApi.NotFound($"Site member {id}");
-                }
-                if (owner != self)
-                {
-                    return JsonApi.Forbidden();
+                    return error;
                 }
                 var root = Root(context.Request);
                 var tasks = owner.Tasks.Where(t =>
@@ -143,19 +134,10 @@ namespace Clinical6Server
             }
             lock (study.Sync)
             {
-                var self = SignedIn(context, study);
-                if (self == null)
+                var error = Owner(context, study, self => study.Users.FirstOrDefault(u => u.Tasks.Any(t => t.Id.ToString() == id)), $"Task {id}", out var owner);
+                if (error != null)
                 {
-                    return JsonApi.SignInNeeded();
-                }
-                var owner = study.Users.FirstOrDefault(u => u.Tasks.Any(t => t.Id.ToString() == id));
-                if (owner == null)
-                {
-                    return JsonApi.NotFound($"Task {id}");
-                }
-                if (owner != self)
-                {
-                    return JsonApi.Forbidden();
+                    return error;
                 }
                 var task = owner.Tasks.First(t => t.Id.ToString() == id);
                 if (attributes.ContainsKey("status"))
@@ -214,19 +196,10 @@ namespace Clinical6Server
             }
             lock (study.Sync)
             {
-                var self = SignedIn(context, study);
-                if (self == null)
+                var error = Owner(context, study, self => study.Users.FirstOrDefault(u => u.Notifications.Any(n => n.Id.ToString() == id)), $"Notification {id}", out var owner);
+                if (error != null)
                 {
-                    return JsonApi.SignInNeeded();
-                }
-                var owner = study.Users.FirstOrDefault(u => u.Notifications.Any(n => n.Id.ToString() == id));
-                if (owner == null)
-                {
-                    return JsonApi.NotFound($"Notification {id}");
-                }
-                if (owner != self)
-                {
-                    return JsonApi.Forbidden();
+                    return error;
                 }
                 var notification = owner.Notifications.First(n => n.Id.ToString() == id);
                 if (attributes.ContainsKey("read_at"))

@@ -3,6 +3,7 @@
  * holds what every endpoint shares: reading the Bearer token and the request body, and the public
  * endpoints (settings, logo, languages, translations, policies, verification codes).
  */
+using System;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -96,16 +97,23 @@ namespace Clinical6Server
         // The user the path names ("me" or an id), when the request's user token is that user's; else the error to answer.
         static IResult Owner(HttpContext context, Study study, string id, out StudyUser user)
         {
+            return Owner(context, study, self => id == "me" ? self : int.TryParse(id, out var number) ? study.UserById(number) : null, $"Mobile user {id}", out user);
+        }
+
+        // The user that owns what the path names (found by owner from the signed-in user), when the request's
+        // user token is that user's; else the error to answer (sign-in needed, not found, forbidden).
+        static IResult Owner(HttpContext context, Study study, Func<StudyUser, StudyUser> owner, string what, out StudyUser user)
+        {
             user = null;
             var self = SignedIn(context, study);
             if (self == null)
             {
                 return JsonApi.SignInNeeded();
             }
-            var named = id == "me" ? self : int.TryParse(id, out var number) ? study.UserById(number) : null;
+            var named = owner(self);
             if (named == null)
             {
-                return JsonApi.NotFound($"Mobile user {id}");
+                return JsonApi.NotFound(what);
             }
             if (named != self)
             {

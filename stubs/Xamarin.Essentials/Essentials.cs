@@ -98,12 +98,6 @@ namespace Xamarin.Essentials
                 File.WriteAllText(FilePath, JsonConvert.SerializeObject(values));
             }
         }
-
-        public static void Clear()
-        {
-            lock (typeof(Preferences))
-                File.Delete(FilePath);
-        }
     }
 
     public static class Launcher
@@ -113,15 +107,11 @@ namespace Xamarin.Essentials
 
         public static Task<bool> CanOpenAsync(Uri uri) => Task.FromResult(uri != null);
 
-        public static Task<bool> CanOpenAsync(string uri) => CanOpenAsync(new Uri(uri));
-
         public static Task OpenAsync(Uri uri)
         {
             Opened?.Invoke(uri);
             return Task.CompletedTask;
         }
-
-        public static Task OpenAsync(string uri) => OpenAsync(new Uri(uri));
     }
 
     public static class DeviceInfo

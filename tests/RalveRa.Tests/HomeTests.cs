@@ -56,15 +56,20 @@ namespace RalveRa.Tests
         }
 
         [Fact]
-        public void HomeRefreshesEveryTenSeconds()
+        public void HomeRefreshesOnPullAndEveryTenSeconds()
         {
             SignIn();
             Study.AddTask(Email, 2, title: "Extra questionnaire");
-            Study.AddNotification(Email, "New message", "Please call your site.");
+            Phone.Loop.Invoke(() =>
+            {
+                var home = (Xamarin.Forms.Page)Xamarin.Forms.Clinical6.MainService.HomePage.Value;
+                var tabs = (Xamarin.Forms.TabbedPage)((Xamarin.Forms.MasterDetailPage)home).Detail.Navigation.NavigationStack[0];
+                ((Xamarin.Forms.ListView)tabs.Children[0].FindByName("tasksList")).BeginRefresh();
+            });
+            Assert.Contains(string.Format(T("HomeYouHaveActivities"), 3), Do("show"));
 
-            var screen = Do("wait 11");
-            Assert.Contains(string.Format(T("HomeYouHaveActivities"), 3), screen);
-            Assert.Contains("[" + T("AlertsText") + " (3)]", screen);
+            Study.AddNotification(Email, "New message", "Please call your site.");
+            Assert.Contains("[" + T("AlertsText") + " (3)]", Do("wait 11"));
         }
 
         [Fact]

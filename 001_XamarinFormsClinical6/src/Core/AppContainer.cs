@@ -20,7 +20,5 @@ namespace Xamarin.Forms.Clinical6.Core
         }
 
         public T Resolve<T>() => Container.Resolve<T>();
-
-        public object Resolve(Type type) => Container.Resolve(type);
     }
 }

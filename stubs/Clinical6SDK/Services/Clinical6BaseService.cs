@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using Clinical6SDK.Common.Exceptions;
 using Clinical6SDK.Services.Requests;
 using JsonApiSerializer;
-using JsonApiSerializer.JsonApi;
 
 namespace Clinical6SDK.Services
 {
@@ -64,11 +63,6 @@ namespace Clinical6SDK.Services
         {
             var json = await SendRaw(method, url, body);
             return string.IsNullOrWhiteSpace(json) ? default(T) : JsonApiConvert.Deserialize<T>(json);
-        }
-
-        public async Task<DocumentRoot<T>> SendDocument<T>(HttpMethod method, string url, string body)
-        {
-            return JsonApiConvert.Read<T>(await SendRaw(method, url, body));
         }
     }
 }

@@ -13,7 +13,7 @@ namespace Xamarin.Forms.Clinical6.Core.Services
     {
         const string Prefix = "Cache.";
 
-        // The keys ClearAll keeps: the API's address and key chosen for this phone.
+        // Kept by ClearAll: the API's address and key chosen for this phone.
         const string ApiStudySettings = "ApiStudySettings";
 
         static readonly string[] Keys =
@@ -56,7 +56,6 @@ namespace Xamarin.Forms.Clinical6.Core.Services
         public Task SaveHasPin(bool hasPin) => Save("HasPin", hasPin);
         public Task<bool> GetTermsOfUseAccepted() => Task.FromResult(Get<bool>("TermsOfUseAccepted"));
         public Task SaveTermsOfUseAccepted(bool accepted) => Save("TermsOfUseAccepted", accepted);
-        public Task<List<AppSettings>> GetStudySettings() => Task.FromResult(Get<List<AppSettings>>("StudySettings"));
         public Task SaveStudySettings(List<AppSettings> settings) => Save("StudySettings", settings);
         public Task<List<AppSettings>> GetAPIStudySettings() => Task.FromResult(Get<List<AppSettings>>(ApiStudySettings));
         public Task SaveAPIStudySettings(List<AppSettings> settings) => Save(ApiStudySettings, settings);

@@ -24,7 +24,6 @@ namespace Xamarin.Forms.Clinical6.Core.Services
         Task SaveHasPin(bool hasPin);
         Task<bool> GetTermsOfUseAccepted();
         Task SaveTermsOfUseAccepted(bool accepted);
-        Task<List<AppSettings>> GetStudySettings();
         Task SaveStudySettings(List<AppSettings> settings);
         Task<List<AppSettings>> GetAPIStudySettings();
         Task SaveAPIStudySettings(List<AppSettings> settings);
