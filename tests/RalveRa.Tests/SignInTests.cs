@@ -180,6 +180,8 @@ namespace RalveRa.Tests
 
             var screen = Do("wait 3");
             Assert.Contains(T("SessionTimeOutPageHeaderText"), screen);
+            // The page refreshes its fields off the main thread when it appears; let that finish first.
+            Do("wait 1");
 
             Do("type " + T("SessionTimeOutPagePasswordPlaceHolderText") + " Passw0rd!");
             screen = Do("tap " + T("SessionTimeOutPageSigInText"));
