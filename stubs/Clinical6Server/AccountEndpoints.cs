@@ -105,6 +105,18 @@ namespace Clinical6Server
             }
         }
 
+        // The account the body's email names, for a caller with any valid token; else the error to answer.
+        static IResult AccountOf(HttpContext context, Study study, JsonObject attributes, out StudyUser user)
+        {
+            user = null;
+            if (Caller(context, study) == null)
+            {
+                return JsonApi.Unauthorized();
+            }
+            user = study.FindUser(Text(attributes, "email"));
+            return user == null ? JsonApi.Error(404, "not_found", "No account has that email address") : null;
+        }
+
         static async Task<IResult> RegistrationStatus(HttpContext context, Study study)
         {
             var attributes = await Attributes(context.Request);
@@ -114,14 +126,10 @@ namespace Clinical6Server
             }
             lock (study.Sync)
             {
-                if (Caller(context, study) == null)
+                var error = AccountOf(context, study, attributes, out var user);
+                if (error != null)
                 {
-                    return JsonApi.Unauthorized();
-                }
-                var user = study.FindUser(Text(attributes, "email"));
-                if (user == null)
-                {
-                    return JsonApi.Error(404, "not_found", "No account has that email address");
+                    return error;
                 }
                 return JsonApi.Document(
                     JsonApi.Resource("registration_statuses", user.Id, new JsonObject { ["value"] = user.AccountState }),
@@ -215,14 +223,10 @@ namespace Clinical6Server
             }
             lock (study.Sync)
             {
-                if (Caller(context, study) == null)
+                var error = AccountOf(context, study, attributes, out var user);
+                if (error != null)
                 {
-                    return JsonApi.Unauthorized();
-                }
-                var user = study.FindUser(Text(attributes, "email"));
-                if (user == null)
-                {
-                    return JsonApi.Error(404, "not_found", "No account has that email address");
+                    return error;
                 }
                 string code;
                 do
