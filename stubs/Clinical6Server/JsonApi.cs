@@ -103,6 +103,7 @@ namespace Clinical6Server
             ["last_name"] = profile.LastName,
             ["randomized_at"] = Date(profile.RandomizedAt),
             ["screened_at"] = Date(profile.ScreenedAt),
+            ["enrolled_at"] = Date(profile.EnrolledAt),
             ["time_zone"] = profile.TimeZone
         });
 
@@ -165,6 +166,20 @@ namespace Clinical6Server
             ["permanent_link"] = flow.PermanentLink
         });
 
+        public static JsonObject FlowProcess(Flow flow, string root) => Resource("data_collection__flow_processes", flow.Id, new JsonObject
+        {
+            ["name"] = flow.Name,
+            ["permanent_link"] = flow.PermanentLink,
+            ["initial_step_id"] = flow.InitialStepId,
+            ["steps"] = JsonNode.Parse(flow.Steps.ToJsonString().Replace("{root}", root))
+        });
+
+        public static JsonObject Draft(TaskOccurrence task) => Resource("sub_task_drafts", task.Id, new JsonObject(),
+            new JsonObject { ["taskable_progress"] = Link("data_collection/captured_value_groups", task.DraftId) });
+
+        public static JsonObject Values(FlowValues values) => Resource("data_collection__flow_process_values", values.Id,
+            new JsonObject(values.Answers.Select(a => KeyValuePair.Create(a.Key, a.Value?.DeepClone()))));
+
         public static JsonObject FlowConnection(TaskDefinition definition) => Resource("c6__flow_connections", definition.Id,
             new JsonObject(),
             new JsonObject { ["flow"] = Link("data_collection/flows", definition.FlowId) });
@@ -187,7 +202,7 @@ namespace Clinical6Server
                 ["taskable"] = Link("c6__flow_connections", task.DefinitionId),
                 ["sub_task_definition"] = Link("sub_task_definitions", task.DefinitionId)
             };
-            if (task.Draft != null)
+            if (task.DraftId != null)
             {
                 relationships["sub_task_draft"] = Link("sub_task_drafts", task.Id);
             }
@@ -212,9 +227,9 @@ namespace Clinical6Server
                 }
                 yield return Definition(definition, root);
             }
-            if (task.Draft != null)
+            if (task.DraftId != null)
             {
-                yield return Resource("sub_task_drafts", task.Id, new JsonObject { ["taskable_progress"] = task.Draft.DeepClone() });
+                yield return Draft(task);
             }
         }
 

@@ -41,6 +41,8 @@ namespace Clinical6Server
 
         public List<UserNotification> Notifications { get; set; } = new List<UserNotification>();
 
+        public List<FlowValues> FlowProcessValues { get; set; } = new List<FlowValues>();
+
         // The push ids of the devices this user signed in on or updated.
         public List<string> PushIds { get; set; } = new List<string>();
 
@@ -68,6 +70,8 @@ namespace Clinical6Server
         public DateTimeOffset? RandomizedAt { get; set; }
 
         public DateTimeOffset? ScreenedAt { get; set; }
+
+        public DateTimeOffset? EnrolledAt { get; set; }
 
         public string TimeZone { get; set; }
     }
@@ -134,6 +138,11 @@ namespace Clinical6Server
         public string Name { get; set; }
 
         public string PermanentLink { get; set; }
+
+        public int InitialStepId { get; set; }
+
+        // The steps as the app reads them (inputs, choices, validation, paths); "{root}" stands for this server's address.
+        public JsonArray Steps { get; set; } = new JsonArray();
     }
 
     // A kind of task; its flow connection (the task's "taskable") has the definition's id.
@@ -159,7 +168,7 @@ namespace Clinical6Server
         public int FlowId { get; set; }
     }
 
-    // One task of a user; its draft (if any) has the occurrence's id.
+    // One task of a user; its draft (if any) has the occurrence's id and keeps its answers in DraftId's values.
     public class TaskOccurrence
     {
         public int Id { get; set; }
@@ -171,7 +180,19 @@ namespace Clinical6Server
 
         public string Status { get; set; } = "pending";
 
-        public JsonObject Draft { get; set; }
+        public int? DraftId { get; set; }
+    }
+
+    // A user's answers to a flow, keyed by input id: a task's draft (TaskId set) or answers sent on their own.
+    public class FlowValues
+    {
+        public int Id { get; set; }
+
+        public int FlowId { get; set; }
+
+        public int? TaskId { get; set; }
+
+        public Dictionary<string, JsonNode> Answers { get; set; } = new Dictionary<string, JsonNode>();
     }
 
     public class UserNotification

@@ -50,6 +50,7 @@ namespace Clinical6Server
             app.MapGet("/v3/verification_codes/{code}", VerificationCode);
             MapAccount(app);
             MapStudy(app);
+            MapFlows(app);
             app.MapFallback(() => JsonApi.Error(404, "not_found", "There is no such endpoint"));
             return app;
         }

@@ -44,6 +44,7 @@ namespace RalveRa.FlowProcess
             }
 
             var inputs = (step?.Inputs ?? new StepInput[0]).OrderBy(i => i.SortOrder).Select(InputSelector.MakeInputView);
+            var stepTitle = step?.Title;
             if (step != null)
             {
                 step.Title = string.Empty;
@@ -59,7 +60,7 @@ namespace RalveRa.FlowProcess
                 {
                     var items = inputs.ToList();
 
-                    var summary = InputSelector.MakeInputSummary(ViewModel?.CurrentStep.Title);
+                    var summary = InputSelector.MakeInputSummary(stepTitle);
                     step.Title = string.Empty;
 
                     items.Add(summary);

@@ -55,7 +55,7 @@ namespace RalveRa.Views
 				_isRunning = true;
 				if (ViewModel == null)
 				{
-					await ViewModel.GoBackAction.Run();
+					return;
 				}
 				else if (ViewModel.CurrentStep == null)
 				{

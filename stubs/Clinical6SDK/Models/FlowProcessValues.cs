@@ -18,7 +18,9 @@ namespace Clinical6SDK.Models
         Choice = MultipleChoice,
         Numeric,
         Date,
-        Agreement
+        Agreement,
+        // Text the step shows; it takes no answer.
+        StaticText
     }
 
     public enum FlowInputStyle

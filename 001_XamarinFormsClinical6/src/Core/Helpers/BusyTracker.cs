@@ -40,12 +40,7 @@ namespace Xamarin.Forms.Clinical6.Core.Helpers
         {
             _busyCount = Math.Max(0, _busyCount + delta);
             OnPropertyChanged(nameof(IsBusy));
-            OnBusyChanged();
             _isBusyChanges.OnNext(IsBusy);
-        }
-
-        protected virtual void OnBusyChanged()
-        {
         }
 
         class Disposer : IDisposable
@@ -95,7 +90,7 @@ namespace Xamarin.Forms.Clinical6.Core.Helpers
             _canExecute = canExecute;
             _onError = onError;
             _onCompleted = onCompleted;
-            Command = new Command<T>(async p => await Run(p), p => !IsBusy && (_canExecute == null || _canExecute(p)));
+            Command = new Command<T>(async p => await Run(p), p => _canExecute == null || _canExecute(p));
         }
 
         public ICommand Command { get; }
@@ -134,11 +129,6 @@ namespace Xamarin.Forms.Clinical6.Core.Helpers
             }
             if (_onCompleted != null)
                 await _onCompleted();
-        }
-
-        protected override void OnBusyChanged()
-        {
-            (Command as Command<T>)?.ChangeCanExecute();
         }
     }
 

@@ -82,7 +82,7 @@ namespace Xamarin.Forms.Clinical6.Core.Services
             {
                 result.Error = new ErrorsModel
                 {
-                    Errors = ex.Errors.Select(e => new ErrorModel { Status = e.Status, Title = e.Title ?? e.Detail, Detail = e.Detail }).ToList()
+                    Errors = ex.Errors.Select(e => new ErrorModel { Status = e.Status, Title = e.Detail ?? e.Title, Detail = e.Detail }).ToList()
                 };
                 if (result.Error.Errors.Count == 0)
                     result.Error.Errors.Add(new ErrorModel { Status = ex.StatusCode.ToString(), Title = ex.Message });

@@ -705,7 +705,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 
 		protected async Task PromptToQuitFlow (string message = null)
 		{
-			var stop = await DialogService.ShowDialog (AppHelpers.Localized ("ErrorMessageFriendly"), message ?? AppHelpers.Localized ("FlowQuitDialogMessage"), AppHelpers.Localized ("DialogContinue"), AppHelpers.Localized ("DialogQuit"));
+			var stop = await DialogService.ShowDialog (AppHelpers.Localized ("ErrorMessageFriendly"), message ?? AppHelpers.Localized ("FlowQuitDialogMessage"), AppHelpers.Localized ("DialogQuit"), AppHelpers.Localized ("DialogContinue"));
 
 			if (stop) {
 				await Navigation.Pop ();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Xamarin.Forms.Clinical6.Core.ViewModels
@@ -34,7 +35,14 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 
         public bool Matches(IDictionary<int, string> fieldValues)
         {
-            if (!fieldValues.ContainsKey(_fieldId)) return false;
+            if (!fieldValues.ContainsKey(_fieldId) || fieldValues[_fieldId] == null) return false;
+            // Numbers compare as numbers ("10" > "7"); a list of answers stays text for ∈ and ∉.
+            if (_operator != "∈" && _operator != "∉"
+                && double.TryParse(fieldValues[_fieldId], NumberStyles.Float, CultureInfo.InvariantCulture, out double answer)
+                && double.TryParse(_value, NumberStyles.Float, CultureInfo.InvariantCulture, out double expected))
+            {
+                return operators[_operator](answer, expected);
+            }
             return operators[_operator](fieldValues[_fieldId],_value);
         }
     }

@@ -149,7 +149,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
             if (!String.IsNullOrWhiteSpace(ValidationExpression) && QuestionType != FlowQuestionType.Numeric)
             {
                 Regex checkthis = new Regex(ValidationExpression);
-                bool match = checkthis.IsMatch(Value);
+                bool match = checkthis.IsMatch(Value ?? string.Empty);
                 Isvalidated = match;
                 return match;
             }
@@ -336,7 +336,11 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
                 ref _isChecked, 
                 value,
                 nameof(IsChecked),
-                () => _timestamp = _isChecked ? DateTime.Now : (DateTime?)null);
+                () =>
+                {
+                    _timestamp = _isChecked ? DateTime.Now : (DateTime?)null;
+                    Validate();
+                });
         }
 
         public override string Value

@@ -43,6 +43,8 @@ namespace Xamarin.Forms.Clinical6.UI.Views
                     return input.Style == FlowInputStyle.Time ? (View)new FlowFieldDatePickerExtended(input) : new FlowFieldDatePicker(input);
                 case FlowQuestionType.Agreement:
                     return string.IsNullOrEmpty(input.Body) && string.IsNullOrEmpty(input.Instructions) ? (View)new FlowFieldCheckbox(input) : new FlowFieldCheckboxAgree(input);
+                case FlowQuestionType.StaticText:
+                    return new FlowFieldStaticText { Text = input.Body ?? input.Title, LineBreakMode = LineBreakMode.WordWrap };
                 default:
                     return input.Style == FlowInputStyle.TextArea ? (View)new FlowFieldTextArea(input) : new FlowFieldText(input);
             }
