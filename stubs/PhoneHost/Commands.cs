@@ -187,8 +187,16 @@ namespace PhoneHost
                 var e = l.Element;
                 var title = e is Entry entry ? entry.Placeholder : e is Editor editor ? editor.Placeholder : e is SearchBar search ? search.Placeholder
                     : e is EntryCell cell ? cell.Label ?? cell.Placeholder : e is Picker picker ? picker.Title : null;
-                return new Target { Names = Names(e, title), Act = value => SetValue(e, value) };
+                return new Target { Names = Names(e, LabelsBefore(screen, e).Append(title).ToArray()), Act = value => SetValue(e, value) };
             }).ToList();
+        }
+
+        // The texts of the labels shown between the previous field and the element (a field's title and prompt).
+        static string[] LabelsBefore(Screen screen, Element element)
+        {
+            var before = screen.Elements.Take(Math.Max(0, screen.Elements.FindIndex(l => l.Element == element))).Select(l => l.Element).Reverse();
+            return before.TakeWhile(e => !(e is InputView || e is Picker || e is DatePicker || e is TimePicker || e is Slider || e is ListView))
+                .OfType<Label>().Where(l => !string.IsNullOrWhiteSpace(l.Text)).Select(l => l.Text).ToArray();
         }
 
         IEnumerable<Target> CheckTargets(Screen screen)
@@ -307,6 +315,8 @@ namespace PhoneHost
 
         static string SetValue(Element element, string value)
         {
+            if (element is VisualElement field && !field.IsEnabled)
+                return "? that field is disabled";
             if (element is Picker picker)
             {
                 var best = Best(picker.Items.Select((text, i) => new Target { Names = new[] { text }, Act = _ => { picker.SelectedIndex = i; return null; } }), value);

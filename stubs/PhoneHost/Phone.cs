@@ -216,19 +216,46 @@ namespace PhoneHost
         {
             var now = new List<Page>();
             PhoneHost.Screen.CollectPages(Root, now, false);
+            // A page whose content changed size is laid out again, as the platform does on MeasureInvalidated.
+            foreach (var page in relayout.Where(p => now.Contains(p) && !(p is IPageContainer<Page> || p is FlyoutPage)).ToList())
+                Safe(() => LayoutAll(page));
+            relayout.Clear();
             if (now.SequenceEqual(shown))
                 return;
             var gone = shown.Where(p => !now.Contains(p)).Reverse().ToList();
             var come = now.Where(p => !shown.Contains(p)).ToList();
             shown = now;
             foreach (var page in come)
+            {
                 Safe(() => PhoneHost.Screen.MarkRendered(page));
+                page.MeasureInvalidated -= PageMeasureInvalidated;
+                page.MeasureInvalidated += PageMeasureInvalidated;
+            }
             foreach (var page in gone)
                 Safe(page.SendDisappearing);
             foreach (var page in come)
                 Safe(page.SendAppearing);
+            var screen = new Rectangle(0, 0, Device.Info.ScaledScreenSize.Width, Device.Info.ScaledScreenSize.Height);
             if (now.Count > 0)
-                Safe(() => now[0].Layout(new Rectangle(0, 0, Device.Info.ScaledScreenSize.Width, Device.Info.ScaledScreenSize.Height)));
+                Safe(() => now[0].Layout(screen));
+            // A page shown inside another gets the screen, as its platform view does.
+            foreach (var page in come.Where(p => p.Width <= 0))
+                Safe(() => page.Layout(screen));
+        }
+
+        readonly HashSet<Page> relayout = new HashSet<Page>();
+
+        void PageMeasureInvalidated(object sender, EventArgs e) => relayout.Add((Page)sender);
+
+        // Lays out the page and every layout in it again, top down, so views added since get their size.
+        static void LayoutAll(Element element)
+        {
+            if (element is Page page && page.Width > 0)
+                page.ForceLayout();
+            else if (element is Layout layout && layout.Width > 0)
+                layout.ForceLayout();
+            foreach (var child in element.LogicalChildren.OfType<VisualElement>().Where(v => !(v is Page)).ToList())
+                LayoutAll(child);
         }
 
         void Safe(Action action)

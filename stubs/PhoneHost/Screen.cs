@@ -97,6 +97,9 @@ namespace PhoneHost
 
         void Walk(Element element, Row row)
         {
+            // What the time picker's renderer supplies: showing the picker, which `pick` then answers.
+            if (element is Xamarin.Forms.Clinical6.UI.Controls.BorderLessTimePicker time && time.ShowPicker == null)
+                time.ShowPicker = () => time.Focus();
             if (element is VisualElement visual)
             {
                 if (!visual.IsVisible)
@@ -110,7 +113,7 @@ namespace PhoneHost
             else if (element is ItemsView items)
                 WalkItems(items);
             else if (Describe(element) is string text)
-                Add(text, element, row);
+                Add(text + (element is VisualElement field && !(element is Button || element is Label) && !field.IsEnabled ? " disabled" : ""), element, row);
             else if (!(element is ToolbarItem))
                 WalkChildren(element, row);
         }
@@ -127,7 +130,7 @@ namespace PhoneHost
             Switch toggle => (toggle.IsToggled ? "<on> " : "<off> ") + Name(toggle),
             Picker picker => "{" + (picker.Title ?? Name(picker)) + ": " + (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "") + "}",
             DatePicker date => "{" + Name(date) + ": " + date.Date.ToString(date.Format ?? "d") + "}",
-            TimePicker time => "{" + Name(time) + ": " + time.Time + "}",
+            TimePicker time => "{" + Name(time) + ": " + time.Time.ToString(@"hh\:mm") + "}",
             Slider slider => "<" + Name(slider) + ": " + slider.Value + ">",
             Stepper stepper => "<" + Name(stepper) + ": " + stepper.Value + ">",
             ActivityIndicator spinner => spinner.IsRunning ? "(loading...)" : "",

@@ -512,7 +512,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 
         public override string Value
         {
-            get => HasDate ? Date.ToString("yyyy-MM-dd") : null;
+            get => HasDate ? Date.ToString(Style == FlowInputStyle.Time ? "HH:mm" : "yyyy-MM-dd") : null;
             set
             {
                 if (string.IsNullOrEmpty(value))

@@ -174,11 +174,14 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
             InitializeComponent();
             Input = input;
 
-            slider.Value = (Input.Value != null && double.TryParse(Input.Value, out var value)) ? value : 0;
+            // Read before the limits are set: moving the slider into them writes the input.
+            var restored = (Input.Value != null && double.TryParse(Input.Value, out var value)) ? value : 0;
 
             slider.Maximum = Input.Max != null && double.TryParse(Input.Max, out var max) ? max : 10;
 
             slider.Minimum = Input.Min != null && double.TryParse(Input.Min, out var min) ? min : 0;
+
+            slider.Value = restored;
 
             SelectionInterval = Input.Interval >= Double.Epsilon ? Input.Interval : SelectionInterval;
 

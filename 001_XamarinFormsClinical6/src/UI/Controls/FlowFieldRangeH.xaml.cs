@@ -197,9 +197,11 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                 x_stpHoriz.HideInitialThumb = false;
                 Input.Value = Math.Round(double.Parse(Input.Value)).ToString();
             }
-            x_stpHoriz.Value = Input.Value != null && double.TryParse(Input.Value, out double val) ? val : 0d;
+            // Read before the limits are set: moving the slider into them writes the input.
+            var restored = Input.Value != null && double.TryParse(Input.Value, out double val) ? val : 0d;
             x_stpHoriz.Maximum = Input.Max != null && double.TryParse(Input.Max, out double max) ? max : 10d;
             x_stpHoriz.Minimum = Input.Min != null && double.TryParse(Input.Min, out double min) ? min : 0d;
+            x_stpHoriz.Value = restored;
             SelectionInterval = Input.Interval >= double.Epsilon ? Input.Interval : SelectionInterval;
             LabelTickInterval = Input.TickLabelInterval >= double.Epsilon ? Input.TickLabelInterval : LabelTickInterval;
             LargeTickInterval = Input.TickMajorInterval >= double.Epsilon ? Input.TickMajorInterval : LargeTickInterval;

@@ -177,7 +177,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                 return;
             }
             if(currentGroupDisplayed == groupFilter){
-                if (picker.Title != AppHelpers.Localized("ControlTemperature")) {
+                if (picker.Title == groupFilter) {
                     return;
                 }
             }

@@ -50,12 +50,13 @@ namespace Xamarin.Forms.Clinical6.UI.Views
             }
         }
 
-        // A slider: the tall scale when the step asks for it, else a plain or a number-less one.
+        // A slider: the tall scale when the step asks for it; the ticked one for a number-less range or
+        // one with tick marks; else the plain one.
         static View MakeRange(StepInput input)
         {
             if (input.IsVertical)
                 return new FlowFieldRangeV(input);
-            return input.Style == FlowInputStyle.RangeWithoutNumbers ? (View)new FlowFieldRangeH(input) : new FlowFieldRange(input);
+            return input.Style == FlowInputStyle.RangeWithoutNumbers || input.TickMajorInterval > 0 ? (View)new FlowFieldRangeH(input) : new FlowFieldRange(input);
         }
 
         public static View MakeInputSummary(string text)

@@ -512,6 +512,9 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
 
             InitializeComponent();
 
+            double value;
+            x_stpVert.Maximum = (Input.Max != null && Double.TryParse(Input.Max, out value)) ? value : 10;
+            x_stpVertSmall.Maximum = (Input.Max != null && Double.TryParse(Input.Max, out value)) ? value : 10;
 
             if (input.IsFilled)
             {
@@ -539,7 +542,6 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
             x_stpVert.Input = Input;
             x_stpVertSmall.Input = Input;
             x_skSlider.Input = Input;
-            double value;
             if (Input.Value != null)
             {
                 defaultValue = double.Parse(Input.Value);
@@ -553,14 +555,13 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                 x_stpVert.Value = (Input.Value != null && Double.TryParse(Input.Value, out value)) ? value : 0;
                 x_stpVertSmall.Value = (Input.Value != null && Double.TryParse(Input.Value, out value)) ? value : 0;
             }
-            x_stpVert.Maximum = (Input.Max != null && Double.TryParse(Input.Max, out value)) ? value : 10;
             x_stpVert.Minimum = (Input.Min != null && Double.TryParse(Input.Min, out value)) ? value : 0;
 
-            x_stpVertSmall.Maximum = (Input.Max != null && Double.TryParse(Input.Max, out value)) ? value : 10;
             x_stpVertSmall.Minimum = (Input.Min != null && Double.TryParse(Input.Min, out value)) ? value : 0;
 
             x_skSlider.Maximum = x_stpVertSmall.Maximum;
             x_skSlider.Minimum = x_stpVertSmall.Minimum;
+            x_skSlider.Value = x_stpVertSmall.Value;
 
             SelectionInterval = Input.Interval >= double.Epsilon ? Input.Interval : SelectionInterval;
             LabelTickInterval = Input.TickLabelInterval >= double.Epsilon ? Input.TickLabelInterval : LabelTickInterval;

@@ -17,6 +17,11 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
     {
         public Core.ViewModels.StepInput Input { get; set; }
 
+        public VerticalStepSlider()
+        {
+            base.ValueChanged += (sender, e) => ValueChanged?.Invoke(this, e);
+        }
+
         #region StepsProperty
 
         /// <summary>
@@ -74,7 +79,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
 
         /// <summary>
         /// This event has the same name as Slider.ValueChanged, so it hides the base event when
-        /// reached through a VerticalStepSlider reference.
+        /// reached through a VerticalStepSlider reference; it is raised whenever the base event is.
         /// </summary>
         public event EventHandler<ValueChangedEventArgs> ValueChanged;
         public Action CallBackUpdateValue;
