@@ -9,6 +9,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Clinical6.Core;
 using Xamarin.Forms.Clinical6.Core.Services;
 using Xamarin.Forms.Clinical6.ViewModels;
+using Xamarin.Forms.Clinical6.Core.ViewModels;
 using Settings = Xamarin.Forms.Clinical6.Core.Helpers.Settings;
 using AppHelpers = Xamarin.Forms.Clinical6.Core.Helpers.AppHelpers;
 using Newtonsoft.Json;
@@ -37,6 +38,32 @@ namespace RalveRa
       Xamarin.Forms.Clinical6.MainService.Instance.IsLoginPMA = Xamarin.Forms.Clinical6.MainService.Instance.IsBiometricsEnabled = true;
       Xamarin.Forms.Clinical6.MainService.Instance.IsCheckCosentEnabled = false;
       MainPage = _serviceClinical6.SetMainPage(MainPage, null, false);
+    }
+
+    // A link opened on the phone (an invitation or a password reset) restarts init with it, on the
+    // sign-in navigation's init page (made again when the app shows another page).
+    protected override async void OnAppLinkRequestReceived(Uri uri)
+    {
+      base.OnAppLinkRequestReceived(uri);
+      var magicLinkParams = await AppInitViewModel.BuildMagicLinkParams(uri.ToString());
+      if (magicLinkParams == null)
+      {
+        return;
+      }
+      Properties["ResetPassword"] = magicLinkParams.ResetPassword;
+      await SavePropertiesAsync();
+      if (!((MainPage as NavigationPage)?.RootPage?.BindingContext is AppInitViewModel appInit))
+      {
+        var page = Xamarin.Forms.Clinical6.MainService.CurrentNavigationService.CreatePage<AppInitViewModel>(null);
+        appInit = (AppInitViewModel)page.BindingContext;
+        appInit.DashBoardPage = Xamarin.Forms.Clinical6.MainService.HomePage;
+        MainPage = new Xamarin.Forms.Clinical6.UI.Views.LoginNavigationPage(page);
+      }
+      else
+      {
+        await MainPage.Navigation.PopToRootAsync();
+      }
+      await appInit.RunWithMagicLink(magicLinkParams);
     }
 
     public void SetLoggingConfig(string config)

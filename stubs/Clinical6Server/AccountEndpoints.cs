@@ -19,6 +19,7 @@ namespace Clinical6Server
             app.MapPost("/v3/mobile_users/sessions", SignIn);
             app.MapDelete("/v3/mobile_users/sessions", SignOut);
             app.MapPost("/v3/mobile_users/reset_password", SendResetCode);
+            app.MapPatch("/v3/mobile_users/invitation", AcceptInvitation);
             app.MapPatch("/v3/mobile_users/reset_password", ResetPassword);
             app.MapGet("/v3/mobile_users/{id}", GetUser);
             app.MapPatch("/v3/mobile_users/{id}", UpdateUser);
@@ -283,6 +284,32 @@ namespace Clinical6Server
             }
         }
 
+        // The invitation link's email and token sign the participant in, so they can register.
+        static async Task<IResult> AcceptInvitation(HttpContext context, Study study)
+        {
+            var attributes = await Attributes(context.Request);
+            if (attributes == null)
+            {
+                return BadBody();
+            }
+            lock (study.Sync)
+            {
+                var caller = Caller(context, study);
+                if (caller == null)
+                {
+                    return JsonApi.Unauthorized();
+                }
+                var user = study.FindUser(Text(attributes, "email"));
+                var token = Text(attributes, "invitation_token");
+                if (user == null || string.IsNullOrEmpty(token) || user.InvitationToken != token)
+                {
+                    return JsonApi.Error(422, "invalid_invitation", "The invitation link is not valid");
+                }
+                var session = study.Issue(caller.DeviceId, user.Id);
+                return JsonApi.Document(JsonApi.User(user, session.Token), JsonApi.UserIncluded(user));
+            }
+        }
+
         static IResult GetUser(string id, HttpContext context, Study study)
         {
             lock (study.Sync)
@@ -338,7 +365,18 @@ namespace Clinical6Server
                         case "email":
                         case "account_state":
                         case "authentication_token":
+                        case "password_confirmation":
+                            break;
                         case "password":
+                            if (string.IsNullOrEmpty(Text(attributes, "password")))
+                            {
+                                return JsonApi.Error(422, "password_blank", "Choose a password");
+                            }
+                            if (Text(attributes, "password") != Text(attributes, "password_confirmation"))
+                            {
+                                return JsonApi.Error(422, "password_mismatch", "The password and its confirmation do not match");
+                            }
+                            user.Password = Text(attributes, "password");
                             break;
                         default:
                             user.OtherAttributes[attribute.Key] = attribute.Value?.DeepClone();

@@ -46,6 +46,9 @@ namespace Clinical6Server
         // The push ids of the devices this user signed in on or updated.
         public List<string> PushIds { get; set; } = new List<string>();
 
+        // The token of the invitation link a new participant is sent, if any.
+        public string InvitationToken { get; set; }
+
         // The open password reset code, if one was sent.
         public string ResetCode { get; set; }
 

@@ -174,6 +174,19 @@ namespace Clinical6Server
             }
         }
 
+        // Mails each participant who has an invitation token the link that registers them (root: this server's address).
+        public void SendInvitations(string root)
+        {
+            lock (Sync)
+            {
+                foreach (var user in Users.Where(u => !string.IsNullOrEmpty(u.InvitationToken)))
+                {
+                    var link = $"{root.TrimEnd('/')}/mobile_user/patient/invitation?email={Uri.EscapeDataString(user.Email)}&invitation_token={user.InvitationToken}";
+                    Send(new Mail { SentAt = DateTimeOffset.UtcNow, To = user.Email, Subject = "Your invitation to the study", Body = $"Open this link on your phone to join the study:\n{link}", Link = link });
+                }
+            }
+        }
+
         // The last mail sent to that address, or null.
         public Mail LastMail(string email)
         {

@@ -51,6 +51,8 @@ namespace Clinical6Server
             MapAccount(app);
             MapStudy(app);
             MapFlows(app);
+            // The invitations of the seed's new participants are mailed once the server's address is known.
+            app.Lifetime.ApplicationStarted.Register(() => study.SendInvitations(Address(app)));
             app.MapFallback(() => JsonApi.Error(404, "not_found", "There is no such endpoint"));
             return app;
         }

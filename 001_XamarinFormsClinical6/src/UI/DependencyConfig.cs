@@ -12,6 +12,7 @@ using Xamarin.Forms.Clinical6.UI.Views;
 using Xamarin.Forms.Clinical6.Biometrics;
 using Xamarin.Forms.Clinical6.Login;
 using Xamarin.Forms.Clinical6.ViewModels;
+using Xamarin.Forms.Clinical6.ViewModels.Login;
 using Xamarin.Forms.Clinical6.Views;
 
 namespace Xamarin.Forms.Clinical6.UI
@@ -53,6 +54,11 @@ namespace Xamarin.Forms.Clinical6.UI
             RegisterViewModel<ForgotPinEnterEmailViewModel>(builder);
             RegisterViewModel<ForgotPinEmailSentViewModel>(builder);
             RegisterPage<TermsOfUseViewModel, TermsOfUsePage>(builder);
+            RegisterPage<ForgotPinResetViewModel, ForgotPinResetPage>(builder);
+            RegisterPage<ForgotPinResetSuccessViewModel, ForgotPinResetSuccessPage>(builder);
+            RegisterPage<CreatePinViewModel, CreatePinPage>(builder);
+            RegisterPage<PinEntryViewModel, PinEntryPage>(builder);
+            RegisterPage<EmailEntryViewModel, EmailEntryPage>(builder);
             RegisterPage<FlowSurveyHistoryViewModel, FlowProcess.FlowSurveyHistoryPage>(builder);
             RegisterPage<CompletedHistoryViewModel, FlowProcess.CompletedHistoryPage>(builder);
             RegisterRenderViewModel<FlowCompletedSurveyProcessViewModel, FlowProcess.CompletedHistoryFlowProcessPage>(builder);

@@ -149,17 +149,25 @@ namespace Xamarin.Forms.Clinical6.ViewModels
                 return;
             }
 
-            // Kept for the automatic sign-in after the phone's biometric check.
-            await SecureStorage.SetAsync("UserPin", Password);
+            await OpenApp(Navigation, _policyVerificationService, EmailAddress, Password);
+        }
+
+        // After a sign-in: a first one goes to the policies, a later one to the dashboard.
+        public static async Task OpenApp(INavigationService navigation, IPolicyVerificationService policyVerificationService, string email, string password)
+        {
+            // Kept for the automatic sign-in after the phone's biometric check, and for Home's
+            // registration status.
+            await SecureStorage.SetAsync("UserPin", password);
+            await SecureStorage.SetAsync("NewSavedEmail", email);
             Settings.SetBoleanProperty("IsLoginIn", true);
             Settings.SetProperty("SleepTime", DateTime.UtcNow.Ticks.ToString());
 
             var clinical6 = new Clinical6Instance();
             clinical6.User = await clinical6.GetProfile();
-            if (_policyVerificationService.PoliciesAccepted(clinical6.User))
-                await Navigation.StartMainApp(MainService.HomePage.Value);
+            if (policyVerificationService.PoliciesAccepted(clinical6.User))
+                await navigation.StartMainApp(MainService.HomePage.Value);
             else
-                await Navigation.StartLogin<PoliciesViewModel>();
+                await navigation.StartLogin<PoliciesViewModel>();
         }
     }
 }

@@ -30,6 +30,8 @@ namespace Xamarin.Forms.Clinical6.Core.Services
         // Sets a new password with the mailed reset code.
         Task<Tuple<bool, string, string>> ResetPinWithErrorResponse(string code, string pin, string pinConfirmation);
 
+        Task<Tuple<bool, string, string>> CreatePasswordWithErrorResponse(string password);
+
         // Signs in; Item2 is the server's error text when it refuses.
         Task<Tuple<bool, string>> ValidateEmailAndPinWitErrorResponse(string email, string pin);
 

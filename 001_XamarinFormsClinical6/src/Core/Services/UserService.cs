@@ -91,9 +91,26 @@ namespace Xamarin.Forms.Clinical6.Core.Services
         }
 
         // Accepts the invitation a new participant was mailed.
+        // Accepting the invitation signs the new participant in; the session is kept as at sign-in.
         public async Task<bool> VerifyEmail(string invitation, string email)
         {
-            return (await Send("/v3/mobile_users/invitation", new { type = "invitations", email, invitation_token = invitation }, new HttpMethod("PATCH"))).Item1;
+            try
+            {
+                var user = await (await Api()).Send<User>(new HttpMethod("PATCH"), "/v3/mobile_users/invitation", JsonApiConvert.Serialize(new { type = "invitations", email, invitation_token = invitation }));
+                await KeepSession(user);
+                return true;
+            }
+            catch (Clinical6ServerException)
+            {
+                return false;
+            }
+        }
+
+        // Sets the signed-in participant's first password.
+        public async Task<Tuple<bool, string, string>> CreatePasswordWithErrorResponse(string password)
+        {
+            var userId = await _cacheService.GetUserId();
+            return await Send($"/v3/mobile_users/{userId}", new PasswordReset { Type = "mobile_users", Password = password, PasswordConfirmation = password }, new HttpMethod("PATCH"));
         }
 
         public async Task<Tuple<bool, string, string>> SendPinResetActivationCodeWithErrorResponse(string email)
@@ -130,17 +147,22 @@ namespace Xamarin.Forms.Clinical6.Core.Services
             {
                 var session = new PasswordReset { Type = "sessions", Email = email, Password = pin };
                 var user = await (await Api()).Send<User>(HttpMethod.Post, "/v3/mobile_users/sessions", JsonApiConvert.Serialize(session));
-                await _cacheService.SaveAuthToken(user.AuthenticationToken);
-                await _cacheService.SaveUserId(user.Id);
-                _clinical6.User = user;
-                Application.Current.Properties["SiteMember"] = user.SiteMember?.Id ?? 0;
-                await GetSites();
+                await KeepSession(user);
                 return Tuple.Create(true, (string)null);
             }
             catch (Clinical6ServerException ex)
             {
                 return Tuple.Create(false, ex.Errors.FirstOrDefault()?.Title);
             }
+        }
+
+        async Task KeepSession(User user)
+        {
+            await _cacheService.SaveAuthToken(user.AuthenticationToken);
+            await _cacheService.SaveUserId(user.Id);
+            _clinical6.User = user;
+            Application.Current.Properties["SiteMember"] = user.SiteMember?.Id ?? 0;
+            await GetSites();
         }
 
         // Keeps the id of the user's site as the "Site.Id" property.

@@ -315,7 +315,8 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 
             try
             {
-                bool isMagickStart = Convert.ToBoolean(Application.Current.Properties["MagicLinkStart"]);
+                bool isMagickStart = Application.Current.Properties.ContainsKey("MagicLinkStart") ?
+                    Convert.ToBoolean(Application.Current.Properties["MagicLinkStart"]) : false;
                 bool isForgotPassWord = Application.Current.Properties.ContainsKey("ResetPassword") ? 
                     Convert.ToBoolean(Application.Current.Properties["ResetPassword"]) : false;
 

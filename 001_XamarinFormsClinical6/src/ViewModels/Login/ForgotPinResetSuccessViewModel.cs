@@ -29,7 +29,7 @@ namespace Xamarin.Forms.Clinical6.ViewModels.Login
             }
             else
             {
-                await Navigation.Push<ForgotPinResetViewModel>();
+                await Navigation.Push<EmailEntryViewModel>();
             }
         }
 
