@@ -174,6 +174,34 @@ namespace Clinical6Server
             ["steps"] = JsonNode.Parse(flow.Steps.ToJsonString().Replace("{root}", root))
         });
 
+        // A completed task's answers as the history shows them: each answered input's title, its answer
+        // (choices by their text) and the kind of answer.
+        public static List<JsonObject> TaskResults(TaskOccurrence task, Study study)
+        {
+            var results = new List<JsonObject>();
+            var values = study == null || task.Status != "completed" ? null : study.Users.SelectMany(u => u.FlowProcessValues).FirstOrDefault(v => v.Id == task.DraftId);
+            var flow = values == null ? null : study.FlowById(study.DefinitionById(task.DefinitionId)?.FlowId ?? 0);
+            foreach (var input in flow?.Steps.SelectMany(step => step["inputs"]?.AsArray() ?? new JsonArray()).OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>())
+            {
+                if (!values.Answers.TryGetValue(input["id"]?.ToString() ?? "", out var answer) || answer == null)
+                {
+                    continue;
+                }
+                var choices = input["choices"]?.AsArray().OfType<JsonObject>().ToList() ?? new List<JsonObject>();
+                var parts = answer is JsonArray array ? array.Select(a => a?.ToString()) : new[] { answer.ToString() };
+                var texts = parts.Select(v => choices.FirstOrDefault(c => c["id"]?.ToString() == v || c["code"]?.ToString() == v)?["body"]?.ToString() ?? v);
+                var kind = input["question_type"]?.ToString();
+                var type = kind == "multiple_choice" ? "multi_value" : kind == "date" ? (input["style"]?.ToString() == "time" ? "time_value" : "date_value") : "text_value";
+                results.Add(Resource("sub_task_results", $"{task.Id}-{input["id"]}", new JsonObject
+                {
+                    ["question"] = input["title"]?.ToString(),
+                    ["answer"] = string.Join(",", texts),
+                    ["answer_result_type"] = type
+                }));
+            }
+            return results;
+        }
+
         public static JsonObject Draft(TaskOccurrence task) => Resource("sub_task_drafts", task.Id, new JsonObject(),
             new JsonObject { ["taskable_progress"] = Link("data_collection/captured_value_groups", task.DraftId) });
 
@@ -195,7 +223,7 @@ namespace Clinical6Server
             ["show_in_pma"] = definition.ShowInPma
         });
 
-        public static JsonObject Occurrence(TaskOccurrence task, TaskDefinition definition)
+        public static JsonObject Occurrence(TaskOccurrence task, TaskDefinition definition, Study study = null)
         {
             var relationships = new JsonObject
             {
@@ -206,10 +234,16 @@ namespace Clinical6Server
             {
                 relationships["sub_task_draft"] = Link("sub_task_drafts", task.Id);
             }
+            var results = TaskResults(task, study);
+            if (results.Count > 0)
+            {
+                relationships["sub_task_results"] = new JsonObject { ["data"] = new JsonArray(results.Select(r => (JsonNode)new JsonObject { ["id"] = r["id"]?.ToString(), ["type"] = "sub_task_results" }).ToArray()) };
+            }
             return Resource("sub_task_occurrences", task.Id, new JsonObject
             {
                 ["title"] = task.Title ?? definition?.Title,
-                ["status"] = task.Status
+                ["status"] = task.Status,
+                ["resolved_at"] = Date(task.ResolvedAt)
             }, relationships);
         }
 
@@ -226,6 +260,10 @@ namespace Clinical6Server
                     yield return Flow(flow);
                 }
                 yield return Definition(definition, root);
+            }
+            foreach (var result in TaskResults(task, study))
+            {
+                yield return result;
             }
             if (task.DraftId != null)
             {

@@ -43,6 +43,8 @@ namespace Clinical6Server
 
         public List<FlowValues> FlowProcessValues { get; set; } = new List<FlowValues>();
 
+        public List<Appointment> Appointments { get; set; } = new List<Appointment>();
+
         // The push ids of the devices this user signed in on or updated.
         public List<string> PushIds { get; set; } = new List<string>();
 
@@ -184,6 +186,18 @@ namespace Clinical6Server
         public string Status { get; set; } = "pending";
 
         public int? DraftId { get; set; }
+
+        // When the task was completed.
+        public DateTimeOffset? ResolvedAt { get; set; }
+    }
+
+    public class Appointment
+    {
+        public int Id { get; set; }
+
+        public string Title { get; set; }
+
+        public DateTimeOffset Date { get; set; }
     }
 
     // A user's answers to a flow, keyed by input id: a task's draft (TaskId set) or answers sent on their own.
@@ -303,6 +317,9 @@ namespace Clinical6Server
         public List<Flow> Flows { get; set; } = new List<Flow>();
 
         public List<TaskDefinition> TaskDefinitions { get; set; } = new List<TaskDefinition>();
+
+        // The side menu's entries as the app reads them (title, action).
+        public JsonArray Menus { get; set; } = new JsonArray();
 
         public List<StudyUser> Users { get; set; } = new List<StudyUser>();
     }

@@ -49,6 +49,8 @@ namespace Clinical6Server
 
         public List<TaskDefinition> TaskDefinitions { get; private set; }
 
+        public JsonArray Menus { get; private set; }
+
         public List<StudyUser> Users { get; private set; }
 
         public List<Device> Devices { get; private set; }
@@ -79,6 +81,7 @@ namespace Clinical6Server
                 Sites = seed.Sites;
                 Flows = seed.Flows;
                 TaskDefinitions = seed.TaskDefinitions;
+                Menus = seed.Menus;
                 Users = seed.Users;
                 foreach (var user in Users)
                 {

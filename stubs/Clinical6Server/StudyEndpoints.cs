@@ -22,6 +22,27 @@ namespace Clinical6Server
             app.MapGet("/v3/data_collection/flows/{id}", GetFlow);
             app.MapGet("/v3/mobile_users/{id}/notifications", Notifications);
             app.MapPatch("/v3/notifications/{id}", UpdateNotification);
+            app.MapGet("/v3/mobile_users/{id}/appointments", Appointments);
+            app.MapGet("/v3/mobile_menus", Menus);
+        }
+
+        static IResult Appointments(string id, HttpContext context, Study study)
+        {
+            lock (study.Sync)
+            {
+                return Owner(context, study, id, out var user) ?? JsonApi.Document(JsonApi.Array(user.Appointments.Select(a =>
+                    JsonApi.Resource("appointments", a.Id, new JsonObject { ["title"] = a.Title, ["date"] = a.Date.ToString("o") }))));
+            }
+        }
+
+        // The menu as the app reads it: { "json": { "mobile_menus": [...], "status": "ok" } }.
+        static IResult Menus(HttpContext context, Study study)
+        {
+            lock (study.Sync)
+            {
+                return Caller(context, study) == null ? JsonApi.Unauthorized()
+                    : Results.Json(new JsonObject { ["json"] = new JsonObject { ["mobile_menus"] = study.Menus.DeepClone(), ["status"] = "ok" } });
+            }
         }
 
         static IResult UserSites(string id, HttpContext context, Study study)
@@ -93,7 +114,7 @@ namespace Clinical6Server
                     return Matches(context.Request.Query, JsonApi.Occurrence(t, definition), definition == null ? null : JsonApi.Definition(definition, root));
                 }).ToList();
                 return JsonApi.Document(
-                    JsonApi.Array(tasks.Select(t => JsonApi.Occurrence(t, study.DefinitionById(t.DefinitionId)))),
+                    JsonApi.Array(tasks.Select(t => JsonApi.Occurrence(t, study.DefinitionById(t.DefinitionId), study))),
                     tasks.SelectMany(t => JsonApi.OccurrenceIncluded(t, study, root)));
             }
         }
@@ -148,8 +169,9 @@ namespace Clinical6Server
                         return JsonApi.Error(422, "invalid_status", $"A task's status is one of: {string.Join(", ", TaskStatuses)}");
                     }
                     task.Status = status;
+                    task.ResolvedAt = status == "completed" ? DateTimeOffset.UtcNow : null;
                 }
-                return JsonApi.Document(JsonApi.Occurrence(task, study.DefinitionById(task.DefinitionId)), JsonApi.OccurrenceIncluded(task, study, Root(context.Request)));
+                return JsonApi.Document(JsonApi.Occurrence(task, study.DefinitionById(task.DefinitionId), study), JsonApi.OccurrenceIncluded(task, study, Root(context.Request)));
             }
         }
 
@@ -186,7 +208,8 @@ namespace Clinical6Server
             }
         }
 
-        // Marks a notification read (read_at) or archived (archived_at, or state "archived").
+        // Marks a notification read (read_at) or archived (state "archived", or archived_at, which wins
+    // over the state sent with it).
         static async Task<IResult> UpdateNotification(string id, HttpContext context, Study study)
         {
             var attributes = await Attributes(context.Request);
@@ -206,11 +229,6 @@ namespace Clinical6Server
                 {
                     notification.ReadAt = DateOf(attributes, "read_at");
                 }
-                if (attributes.ContainsKey("archived_at"))
-                {
-                    notification.ArchivedAt = DateOf(attributes, "archived_at");
-                    notification.State = notification.ArchivedAt == null ? "pending" : "archived";
-                }
                 if (attributes.ContainsKey("state"))
                 {
                     notification.State = Text(attributes, "state");
@@ -222,6 +240,11 @@ namespace Clinical6Server
                     {
                         notification.ArchivedAt = null;
                     }
+                }
+                if (attributes.ContainsKey("archived_at"))
+                {
+                    notification.ArchivedAt = DateOf(attributes, "archived_at");
+                    notification.State = notification.ArchivedAt == null ? "pending" : "archived";
                 }
                 return JsonApi.Document(JsonApi.Notification(notification));
             }

@@ -59,6 +59,8 @@ namespace Xamarin.Forms.Clinical6.UI
             RegisterPage<CreatePinViewModel, CreatePinPage>(builder);
             RegisterPage<PinEntryViewModel, PinEntryPage>(builder);
             RegisterPage<EmailEntryViewModel, EmailEntryPage>(builder);
+            RegisterPage<AppointmentsViewModel, AppointmentsPage>(builder);
+            RegisterViewModel<MenuViewModel>(builder);
             RegisterPage<FlowSurveyHistoryViewModel, FlowProcess.FlowSurveyHistoryPage>(builder);
             RegisterPage<CompletedHistoryViewModel, FlowProcess.CompletedHistoryPage>(builder);
             RegisterRenderViewModel<FlowCompletedSurveyProcessViewModel, FlowProcess.CompletedHistoryFlowProcessPage>(builder);

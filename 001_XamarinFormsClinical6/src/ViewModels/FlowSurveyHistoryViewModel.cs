@@ -43,7 +43,7 @@ namespace Xamarin.Forms.Clinical6.ViewModels
 				}
 				historyLoaded = true;
 
-				PreviousCrfs.AddRange(_items.OrderByDescending(i => i.SubmittedDate), System.Collections.Specialized.NotifyCollectionChangedAction.Add);
+				PreviousCrfs.AddRange(_items.OrderByDescending(i => DateTime.TryParse(i.SubTaskSummary.Task.Attributes.ResolvedAt, out DateTime resolvedAt) ? resolvedAt : DateTime.MinValue), System.Collections.Specialized.NotifyCollectionChangedAction.Add);
 			}
 			catch (Exception)
 			{

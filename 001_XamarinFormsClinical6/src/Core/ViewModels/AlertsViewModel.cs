@@ -28,7 +28,17 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
             _clinical6 = clinical6Instance;
         }
 
-        public List<Swipeable> Notifications { get => _notifications; set => SetProperty(ref _notifications, value); }
+        public List<Swipeable> Notifications
+        {
+            get => _notifications;
+            set
+            {
+                SetProperty(ref _notifications, value);
+                OnPropertyChanged(nameof(HasNoAlerts));
+            }
+        }
+
+        public bool HasNoAlerts => Notifications.Count == 0;
 
         public bool IsRefreshing { get => _isRefreshing; set => SetProperty(ref _isRefreshing, value); }
 

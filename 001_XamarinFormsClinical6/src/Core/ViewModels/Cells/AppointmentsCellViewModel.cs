@@ -1,9 +1,7 @@
 using Xamarin.Forms.Clinical6.Core.Helpers;
 using Xamarin.Forms.Clinical6.Core.Models;
 using System.Globalization;
-using Xamarin.Forms.Clinical6.Core.Exceptions;
 using Clinical6SDK;
-using Clinical6SDK.ViewModels;
 using Clinical6SDK.Models;
 
 namespace Xamarin.Forms.Clinical6.Core.ViewModels.Cells

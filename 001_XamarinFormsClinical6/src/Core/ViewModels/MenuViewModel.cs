@@ -1,0 +1,82 @@
+/*
+ * The dashboard's side menu: the study's menu entries, loaded from the server, each opening the
+ * screen its action names on the dashboard's navigation; and signing out.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Clinical6SDK.Services;
+using Newtonsoft.Json;
+using Xamarin.Forms.Clinical6.Core.Helpers;
+using Xamarin.Forms.Clinical6.Core.Models;
+using Xamarin.Forms.Clinical6.Core.Services;
+using Xamarin.Forms.Clinical6.ViewModels;
+using Xamarin.Forms.Clinical6.Views;
+
+namespace Xamarin.Forms.Clinical6.Core.ViewModels
+{
+    public class MenuViewModel : BaseViewModel
+    {
+        // The screen each menu action opens.
+        public static readonly Dictionary<string, Func<INavigationService, Task>> Actions = new Dictionary<string, Func<INavigationService, Task>>
+        {
+            ["alerts"] = navigation => navigation.Push<AlertsViewModel>(),
+            ["appointments"] = navigation => navigation.Push<AppointmentsViewModel>(),
+            ["activity_history"] = navigation => navigation.Push<FlowSurveyHistoryViewModel>(),
+        };
+
+        readonly ICacheService _cacheService;
+        Models.Menu[] _menus = new Models.Menu[0];
+
+        public MenuViewModel(INavigationService navigationService, ICacheService cacheService) : base(navigationService)
+        {
+            _cacheService = cacheService;
+            SignOutAction = new ActionTracker(SignOutTask);
+        }
+
+        public Models.Menu[] Menus { get => _menus; set => SetProperty(ref _menus, value); }
+
+        public ActionTracker SignOutAction { get; }
+
+        public ICommand OpenCommand => new Command<Models.Menu>(async menu =>
+        {
+            if (menu?.Action == null || !Actions.TryGetValue(menu.Action, out var open))
+                return;
+            if (MainService.HomePage.Value is DashboardMasterPage dashboard)
+                dashboard.IsPresented = false;
+            await open(Navigation);
+        });
+
+        protected override async Task InitImplementation()
+        {
+            var json = await (await Service()).SendRaw(HttpMethod.Get, "/v3/mobile_menus", null);
+            Menus = JsonConvert.DeserializeObject<MenuPayload>(json)?.Json?.Menus?.Where(m => m.Action != null && Actions.ContainsKey(m.Action)).ToArray() ?? new Models.Menu[0];
+        }
+
+        async Task<Clinical6BaseService> Service()
+        {
+            return new Clinical6BaseService { BaseUrl = EnvironmentConfig.ApiRoot, AuthToken = await _cacheService.GetAuthToken() };
+        }
+
+        // Ends the session on the server and on the phone, and goes back to sign-in.
+        async Task SignOutTask()
+        {
+            try
+            {
+                await (await Service()).SendRaw(HttpMethod.Delete, "/v3/mobile_users/sessions", null);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine($"Sign out Exception: {ex}");
+            }
+            await _cacheService.ClearAll();
+            Settings.SetBoleanProperty("IsLoginIn", false);
+            await Xamarin.Essentials.SecureStorage.SetAsync("UserPin", string.Empty);
+            MainService.HomePage = new Lazy<Page>(() => new DashboardMasterPage());
+            await Navigation.StartLogin<LoginPMAViewModel>();
+        }
+    }
+}
