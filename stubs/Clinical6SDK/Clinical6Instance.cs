@@ -35,25 +35,5 @@ namespace Clinical6SDK
 
         // Reads the signed-in user with its profile and site membership.
         public Task<User> GetProfile() => Send<User>(HttpMethod.Get, $"/v3/mobile_users/{User.Id}", null);
-
-        // Reads the resources of a type that belong to the parent: /v3/<parent type>/<parent id>/<child type>.
-        public Task<T> GetChildren<T>(object parent, string childType, Options options = null)
-        {
-            var url = Url(options) ?? (PathOf(parent) + "/" + childType + Query(options));
-            return Send<T>(HttpMethod.Get, url, null);
-        }
-
-        static string Url(Options options) => options?.Url;
-
-        // Turns UriQuery (an object of names and values or arrays) into a query string.
-        static string Query(Options options)
-        {
-            if (options?.UriQuery == null)
-                return string.Empty;
-            var parts = JObject.FromObject(options.UriQuery).Properties().SelectMany(p => p.Value is JArray array
-                ? array.Select(v => $"{WebUtility.UrlEncode(p.Name + "[]")}={WebUtility.UrlEncode(v.ToString())}")
-                : new[] { $"{WebUtility.UrlEncode(p.Name)}={WebUtility.UrlEncode(p.Value.ToString())}" });
-            return "?" + string.Join("&", parts);
-        }
     }
 }

@@ -131,7 +131,9 @@ namespace Clinical6Server
             ["last_name"] = contact.LastName,
             ["email"] = contact.Email,
             ["phone"] = contact.Phone,
-            ["is_primary_contact"] = contact.IsPrimaryContact
+            ["is_primary_contact"] = contact.IsPrimaryContact,
+            ["contact_type"] = contact.ContactType,
+            ["created_at"] = Date(contact.CreatedAt)
         });
 
         public static JsonObject Policy(Policy policy) => Resource("policies", policy.Id, new JsonObject

@@ -134,6 +134,10 @@ namespace Clinical6Server
         public string Phone { get; set; }
 
         public bool IsPrimaryContact { get; set; }
+
+        public string ContactType { get; set; }
+
+        public DateTimeOffset? CreatedAt { get; set; }
     }
 
     public class Flow

@@ -61,6 +61,7 @@ namespace Xamarin.Forms.Clinical6.UI
             RegisterPage<EmailEntryViewModel, EmailEntryPage>(builder);
             RegisterPage<AppointmentsViewModel, AppointmentsPage>(builder);
             RegisterViewModel<MenuViewModel>(builder);
+            RegisterPage<SiteContactsViewModel, SiteContactsPage>(builder);
             RegisterPage<FlowSurveyHistoryViewModel, FlowProcess.FlowSurveyHistoryPage>(builder);
             RegisterPage<CompletedHistoryViewModel, FlowProcess.CompletedHistoryPage>(builder);
             RegisterRenderViewModel<FlowCompletedSurveyProcessViewModel, FlowProcess.CompletedHistoryFlowProcessPage>(builder);

@@ -5,20 +5,6 @@ using Newtonsoft.Json;
 
 namespace Clinical6SDK.Helpers
 {
-    public class Site
-    {
-        [JsonProperty("id")]
-        public int Id { get; set; }
-
-        [JsonProperty("type")]
-        public string Type { get; set; } = "trials/sites";
-
-        [JsonProperty("name")]
-        public string Name { get; set; }
-
-        [JsonProperty("location")]
-        public Location Location { get; set; }
-    }
 
     public class Location
     {
@@ -47,19 +33,13 @@ namespace Clinical6SDK.Helpers
         public string PostalCode { get; set; }
     }
 
-    public class SiteContact
+    public class SiteContact : Clinical6SDK.ViewModels.SiteContactModel
     {
         [JsonProperty("id")]
         public int Id { get; set; }
 
         [JsonProperty("type")]
         public string Type { get; set; } = "site_contacts";
-
-        [JsonProperty("first_name")]
-        public string FirstName { get; set; }
-
-        [JsonProperty("last_name")]
-        public string LastName { get; set; }
 
         [JsonProperty("email")]
         public string Email { get; set; }
@@ -69,5 +49,45 @@ namespace Clinical6SDK.Helpers
 
         [JsonProperty("is_primary_contact")]
         public bool IsPrimaryContact { get; set; }
+    }
+}
+
+namespace Clinical6SDK.Models
+{
+    public class Site
+    {
+        [JsonProperty("id")]
+        public int Id { get; set; }
+
+        [JsonProperty("type")]
+        public string Type { get; set; } = "trials/sites";
+
+        [JsonProperty("name")]
+        public string Name { get; set; }
+
+        [JsonProperty("location")]
+        public Clinical6SDK.Helpers.Location Location { get; set; }
+    }
+}
+
+namespace Clinical6SDK.ViewModels
+{
+    // What a site contact's list row shows: the name, the kind of contact, when it was added and its site.
+    public class SiteContactModel
+    {
+        [JsonProperty("first_name")]
+        public string FirstName { get; set; }
+
+        [JsonProperty("last_name")]
+        public string LastName { get; set; }
+
+        [JsonProperty("contact_type")]
+        public string ContactType { get; set; }
+
+        [JsonProperty("created_at")]
+        public System.DateTime CreatedAt { get; set; }
+
+        [JsonProperty("site")]
+        public Clinical6SDK.Models.Site Site { get; set; }
     }
 }

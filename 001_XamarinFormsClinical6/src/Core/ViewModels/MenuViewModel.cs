@@ -26,6 +26,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
             ["alerts"] = navigation => navigation.Push<AlertsViewModel>(),
             ["appointments"] = navigation => navigation.Push<AppointmentsViewModel>(),
             ["activity_history"] = navigation => navigation.Push<FlowSurveyHistoryViewModel>(),
+            ["site_contacts"] = navigation => navigation.Push<SiteContactsViewModel>(),
         };
 
         readonly ICacheService _cacheService;

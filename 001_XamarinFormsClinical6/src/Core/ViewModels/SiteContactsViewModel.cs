@@ -132,10 +132,11 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 
         private async Task<List<Clinical6SDK.Helpers.SiteContact>> GetSiteContactsResponsesAsync(string siteId)
         {
-            var service = new JsonApiHttpService();
+            var service = new JsonApiHttpService { BaseUrl = EnvironmentConfig.ApiRoot, AuthToken = await _cacheService.GetAuthToken() };
             if (!int.TryParse(SiteId, out int resulSite))
             {
                 await _userService.GetSites();
+                int.TryParse(SiteId, out resulSite);
             }
             var vieweContacts = await service.GetChildren<System.Collections.Generic.List<Clinical6SDK.Helpers.SiteContact>>(new Site { Id = resulSite }, new Clinical6SDK.Helpers.SiteContact().Type);
             return vieweContacts;
