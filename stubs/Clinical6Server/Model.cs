@@ -325,6 +325,9 @@ namespace Clinical6Server
         // The side menu's entries as the app reads them (title, action).
         public JsonArray Menus { get; set; } = new JsonArray();
 
+        // Videos, articles and information pages: an id, a content_type and the type's own fields.
+        public JsonArray Contents { get; set; } = new JsonArray();
+
         public List<StudyUser> Users { get; set; } = new List<StudyUser>();
     }
 }

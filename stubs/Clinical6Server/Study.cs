@@ -51,6 +51,8 @@ namespace Clinical6Server
 
         public JsonArray Menus { get; private set; }
 
+        public JsonArray Contents { get; private set; }
+
         public List<StudyUser> Users { get; private set; }
 
         public List<Device> Devices { get; private set; }
@@ -82,6 +84,7 @@ namespace Clinical6Server
                 Flows = seed.Flows;
                 TaskDefinitions = seed.TaskDefinitions;
                 Menus = seed.Menus;
+                Contents = seed.Contents;
                 Users = seed.Users;
                 foreach (var user in Users)
                 {

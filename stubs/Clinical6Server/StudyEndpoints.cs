@@ -24,6 +24,28 @@ namespace Clinical6Server
             app.MapPatch("/v3/notifications/{id}", UpdateNotification);
             app.MapGet("/v3/mobile_users/{id}/appointments", Appointments);
             app.MapGet("/v3/mobile_menus", Menus);
+            app.MapGet("/v3/contents", Contents);
+        }
+
+        // The contents of the type filters[content_type] names ("{root}" in them is this server's address).
+        static IResult Contents(HttpContext context, Study study)
+        {
+            lock (study.Sync)
+            {
+                if (SignedIn(context, study) == null)
+                {
+                    return JsonApi.SignInNeeded();
+                }
+                var type = context.Request.Query["filters[content_type]"].ToString();
+                var contents = study.Contents.OfType<JsonObject>().Where(c => string.IsNullOrEmpty(type) || c["content_type"]?.ToString() == type);
+                var root = Root(context.Request);
+                return JsonApi.Document(JsonApi.Array(contents.Select(c =>
+                {
+                    var attributes = (JsonObject)JsonNode.Parse(c.ToJsonString().Replace("{root}", root));
+                    attributes.Remove("id");
+                    return JsonApi.Resource("contents", c["id"], attributes);
+                })));
+            }
         }
 
         static IResult Appointments(string id, HttpContext context, Study study)

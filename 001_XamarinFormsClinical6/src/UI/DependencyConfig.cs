@@ -62,6 +62,11 @@ namespace Xamarin.Forms.Clinical6.UI
             RegisterPage<AppointmentsViewModel, AppointmentsPage>(builder);
             RegisterViewModel<MenuViewModel>(builder);
             RegisterPage<SiteContactsViewModel, SiteContactsPage>(builder);
+            RegisterPage<UserGuideViewModel, UserGuidePage>(builder);
+            RegisterPage<GenericHtmlListViewModel, GenericHtmlListPage>(builder);
+            RegisterPage<GenericHtmlViewModel, GenericHtmlPage>(builder);
+            RegisterPage<VideoListViewModel, VideoListPage>(builder);
+            RegisterPage<VideoPlayerViewModel, VideoPlayerPage>(builder);
             RegisterPage<FlowSurveyHistoryViewModel, FlowProcess.FlowSurveyHistoryPage>(builder);
             RegisterPage<CompletedHistoryViewModel, FlowProcess.CompletedHistoryPage>(builder);
             RegisterRenderViewModel<FlowCompletedSurveyProcessViewModel, FlowProcess.CompletedHistoryFlowProcessPage>(builder);

@@ -54,6 +54,8 @@ namespace Xamarin.Forms.Clinical6.ViewModels
 				}
 				else
 				{
+					((ContentService)_contentService).BaseUrl = EnvironmentConfig.ApiRoot;
+					((ContentService)_contentService).AuthToken = await new CacheService().GetAuthToken();
 					var contents = await _contentService.Get("generic_html_page");
 					var content = contents?.FirstOrDefault(c => c.Title == InitParam?.PageTitle);
 					Content = content?.Attributes["html"]?.ToString();

@@ -14,6 +14,11 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
         string _pageTitle;
         bool _initialized;
 
+        // For view models that take no navigation service: the app's current one.
+        protected BaseViewModel() : this(MainService.CurrentNavigationService)
+        {
+        }
+
         protected BaseViewModel(INavigationService navigationService)
         {
             Navigation = navigationService;
@@ -52,6 +57,10 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 
     public abstract class BaseViewModel<T> : BaseViewModel
     {
+        protected BaseViewModel()
+        {
+        }
+
         protected BaseViewModel(INavigationService navigationService) : base(navigationService)
         {
         }

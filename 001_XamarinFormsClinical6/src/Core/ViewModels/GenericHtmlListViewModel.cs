@@ -128,6 +128,8 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
         {
             try
             {
+                ((ContentService)_contentService).BaseUrl = EnvironmentConfig.ApiRoot;
+                ((ContentService)_contentService).AuthToken = await new CacheService().GetAuthToken();
                 var results = await _contentService.Get("generic_html_page");
                 var sortedResult = new List<ContentCellViewModel>();
 

@@ -21,12 +21,15 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
     public class MenuViewModel : BaseViewModel
     {
         // The screen each menu action opens.
-        public static readonly Dictionary<string, Func<INavigationService, Task>> Actions = new Dictionary<string, Func<INavigationService, Task>>
+        public static readonly Dictionary<string, Func<INavigationService, Models.Menu, Task>> Actions = new Dictionary<string, Func<INavigationService, Models.Menu, Task>>
         {
-            ["alerts"] = navigation => navigation.Push<AlertsViewModel>(),
-            ["appointments"] = navigation => navigation.Push<AppointmentsViewModel>(),
-            ["activity_history"] = navigation => navigation.Push<FlowSurveyHistoryViewModel>(),
-            ["site_contacts"] = navigation => navigation.Push<SiteContactsViewModel>(),
+            ["alerts"] = (navigation, menu) => navigation.Push<AlertsViewModel>(),
+            ["appointments"] = (navigation, menu) => navigation.Push<AppointmentsViewModel>(),
+            ["activity_history"] = (navigation, menu) => navigation.Push<FlowSurveyHistoryViewModel>(),
+            ["site_contacts"] = (navigation, menu) => navigation.Push<SiteContactsViewModel>(),
+            ["user_guide"] = (navigation, menu) => navigation.Push<UserGuideViewModel>(),
+            ["videos"] = (navigation, menu) => navigation.Push<VideoListViewModel>(),
+            ["information_pages"] = (navigation, menu) => navigation.Push<GenericHtmlListViewModel, GenericHtmlListInitParam>(new GenericHtmlListInitParam(menu.Title)),
         };
 
         readonly ICacheService _cacheService;
@@ -48,7 +51,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
                 return;
             if (MainService.HomePage.Value is DashboardMasterPage dashboard)
                 dashboard.IsPresented = false;
-            await open(Navigation);
+            await open(Navigation, menu);
         });
 
         protected override async Task InitImplementation()

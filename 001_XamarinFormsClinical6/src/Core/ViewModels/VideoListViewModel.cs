@@ -73,6 +73,8 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
         {
             try
             {
+                ((ContentService)_contentService).BaseUrl = EnvironmentConfig.ApiRoot;
+                ((ContentService)_contentService).AuthToken = await new CacheService().GetAuthToken();
                 List<Content> data = await _contentService.Get("video");
                 Videos = new ObservableCollection<VideoContent>();
                 data.ForEach(x => Videos.Add(new VideoContent(x)));

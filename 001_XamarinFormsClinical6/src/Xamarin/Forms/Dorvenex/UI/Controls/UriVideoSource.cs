@@ -4,7 +4,7 @@
  */
 using Xamarin.Forms;
 
-namespace Xamarin.Forms.Dorvenex.UI.Controls
+namespace Xamarin.Forms.Clinical6.UI.Controls
 {
     /// <summary>
     /// A XF VideoSource implementation with a Uri property.

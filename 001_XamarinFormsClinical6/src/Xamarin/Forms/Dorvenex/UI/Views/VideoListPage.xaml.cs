@@ -4,10 +4,10 @@
  * through the view model's navigation.
  */
 using System;
-using Xamarin.Forms.Dorvenex.Core.ViewModels;
-using Xamarin.Forms.Dorvenex.Views;
+using Xamarin.Forms.Clinical6.Core.ViewModels;
+using Xamarin.Forms.Clinical6.Views;
 
-namespace Xamarin.Forms.Dorvenex.UI.Views
+namespace Xamarin.Forms.Clinical6.UI.Views
 {
     public partial class VideoListPage : BaseContentPage<VideoListViewModel>
     {
