@@ -45,6 +45,8 @@ namespace Clinical6Server
 
         public List<Appointment> Appointments { get; set; } = new List<Appointment>();
 
+        public List<Consultation> Consultations { get; set; } = new List<Consultation>();
+
         // The push ids of the devices this user signed in on or updated.
         public List<string> PushIds { get; set; } = new List<string>();
 
@@ -193,6 +195,22 @@ namespace Clinical6Server
 
         // When the task was completed.
         public DateTimeOffset? ResolvedAt { get; set; }
+    }
+
+    // A video consultation; its participants are the user's participant ids in it; Events lists the events started.
+    public class Consultation
+    {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+
+        public DateTimeOffset ScheduledAt { get; set; }
+
+        public string VideoStatus { get; set; } = "not_started";
+
+        public List<int> Participants { get; set; } = new List<int>();
+
+        public List<string> Events { get; set; } = new List<string>();
     }
 
     public class Appointment

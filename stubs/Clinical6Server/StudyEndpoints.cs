@@ -25,6 +25,50 @@ namespace Clinical6Server
             app.MapGet("/v3/mobile_users/{id}/appointments", Appointments);
             app.MapGet("/v3/mobile_menus", Menus);
             app.MapGet("/v3/contents", Contents);
+            app.MapGet("/v3/mobile_users/{id}/video_consultations", Consultations);
+            app.MapPost("/v3/video_consultation/events", ConsultationEvent);
+            app.MapPost("/v3/video_consultation_join", JoinConsultation);
+        }
+
+        static IResult Consultations(string id, HttpContext context, Study study)
+        {
+            lock (study.Sync)
+            {
+                return Owner(context, study, id, out var user) ?? JsonApi.Document(JsonApi.Array(user.Consultations.Select(c =>
+                    JsonApi.Resource("video_consultations", c.Id, new JsonObject
+                    {
+                        ["name"] = c.Name,
+                        ["scheduled_at"] = JsonApi.Date(c.ScheduledAt),
+                        ["video_status"] = c.VideoStatus
+                    }, new JsonObject { ["video_consultation_participants"] = new JsonObject { ["data"] = new JsonArray(c.Participants.Select(p => (JsonNode)new JsonObject { ["id"] = p.ToString(), ["type"] = "video_consultation_participants" }).ToArray()) } }))));
+            }
+        }
+
+        // A start event (or a join) for one of the user's consultations: its session and a token for it.
+        static async Task<IResult> ConsultationEvent(HttpContext context, Study study) => await Session(context, study, "consultation", "start_event");
+
+        static async Task<IResult> JoinConsultation(HttpContext context, Study study) => await Session(context, study, "video_consultation", "join");
+
+        static async Task<IResult> Session(HttpContext context, Study study, string relationship, string eventType)
+        {
+            var text = await new StreamReader(context.Request.Body).ReadToEndAsync();
+            var id = (JsonNode.Parse(text) as JsonObject)?["data"]?["relationships"]?[relationship]?["data"]?["id"]?.ToString();
+            lock (study.Sync)
+            {
+                var error = Owner(context, study, self => study.Users.FirstOrDefault(u => u.Consultations.Any(c => c.Id.ToString() == id)), $"Consultation {id}", out var owner);
+                if (error != null)
+                {
+                    return error;
+                }
+                var consultation = owner.Consultations.First(c => c.Id.ToString() == id);
+                consultation.Events.Add(eventType);
+                var token = Study.NewToken();
+                return JsonApi.Document(JsonApi.Resource("video_consultation__events", study.NextId(), new JsonObject
+                {
+                    ["token"] = token,
+                    ["session_identity"] = $"session-{consultation.Id}"
+                }), meta: new JsonObject { ["api_key"] = "study-video-key", ["join_token"] = token }, status: 201);
+            }
         }
 
         // The contents of the type filters[content_type] names ("{root}" in them is this server's address).

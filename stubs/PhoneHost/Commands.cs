@@ -160,6 +160,9 @@ namespace PhoneHost
                 var button = (Button)line.Element;
                 targets.Add(new Target { Names = Names(button, button.Text), Act = _ => Click(button) });
             }
+            // The video call's own control (a device stand-in): ending the call.
+            foreach (var line in screen.Lines.Where(l => l.Element is Xamarin.Forms.Clinical6.UI.Controls.VideoCallView))
+                targets.Add(new Target { Names = new[] { "End call" }, Act = _ => { ((Xamarin.Forms.Clinical6.UI.Controls.VideoCallView)line.Element).SendEnded(); return null; } });
             foreach (var item in screen.Toolbar)
                 targets.Add(new Target { Names = Names(item, item.Text), Act = _ => Activate(item) });
             if (screen.Tabs != null)

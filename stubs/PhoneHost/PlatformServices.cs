@@ -1,7 +1,7 @@
 /*
  * Phone stand-in (device stand-ins): the platform services the app asks the phone for: the time
  * zone id, the image resizer, the biometric sensor (the user answers its prompt on the screen) and
- * the push token the platform hands the app.
+ * the push token the platform hands the app, and the camera and microphone.
  */
 using System;
 using System.Threading.Tasks;
@@ -49,8 +49,17 @@ namespace PhoneHost
             DependencyService.RegisterSingleton<ITimeZoneManager>(new PhoneTimeZone());
             DependencyService.RegisterSingleton<IImageResizer>(new PhoneImageResizer());
             DependencyService.RegisterSingleton<IBiometricsService>(new PhoneBiometrics());
+            DependencyService.RegisterSingleton<IPermissionManager>(new PhonePermissions());
             if (string.IsNullOrEmpty(Xamarin.Essentials.Preferences.Get("PushDevicetoken", null)))
                 Xamarin.Essentials.Preferences.Set("PushDevicetoken", "phone-" + Guid.NewGuid().ToString("N"));
         }
+    }
+
+    // The camera and microphone (device stand-ins): the user grants them when the app asks.
+    public class PhonePermissions : IPermissionManager
+    {
+        public bool CheckPermissions() => true;
+
+        public Task<bool> CheckPermissionsAscyn() => Task.FromResult(true);
     }
 }

@@ -135,6 +135,7 @@ namespace PhoneHost
             Stepper stepper => "<" + Name(stepper) + ": " + stepper.Value + ">",
             ActivityIndicator spinner => spinner.IsRunning ? "(loading...)" : "",
             // What the platform draws for a video player and a web view: what they were given.
+            Xamarin.Forms.Clinical6.UI.Controls.VideoCallView call => "[video call: session " + call.Session + "]",
             Xamarin.Forms.Clinical6.UI.Controls.VideoPlayer video => "[video: " + (video.Source as Xamarin.Forms.Clinical6.UI.Controls.UriVideoSource)?.Uri + "]",
             WebView web => "[web: " + (web.Source is UrlWebViewSource url ? url.Url : PageText((web.Source as HtmlWebViewSource)?.Html)) + "]",
             _ => null,
@@ -142,7 +143,7 @@ namespace PhoneHost
 
         // The text an HTML page shows: without its head, styles and tags.
         static string PageText(string html) => html == null ? "" : System.Text.RegularExpressions.Regex.Replace(
-            System.Text.RegularExpressions.Regex.Replace(html, "(?s)<(head|style)[^>]*>.*?</\\1>", " "), "<[^>]*>|\\s+", " ").Trim();
+            System.Text.RegularExpressions.Regex.Replace(html, "(?s)<(head|style)[^>]*>.*?</\\1>|<[^>]*>", " "), "\\s+", " ").Trim();
 
         // Children in order; the children of a bindable layout are its list rows.
         void WalkChildren(Element element, Row row)

@@ -67,6 +67,9 @@ namespace Xamarin.Forms.Clinical6.UI
             RegisterPage<GenericHtmlViewModel, GenericHtmlPage>(builder);
             RegisterPage<VideoListViewModel, VideoListPage>(builder);
             RegisterPage<VideoPlayerViewModel, VideoPlayerPage>(builder);
+            RegisterPage<Core.ViewModels.VideoConsult.VideoConsultListViewModel, UI.Views.VideoConsult.VideoConsultListPage>(builder);
+            RegisterPage<Core.ViewModels.VideoConsult.VideoConsultWaitingRoomViewModel, UI.Views.VideoConsult.VideoConsultRoomPage>(builder);
+            RegisterPage<Core.ViewModels.VideoConsult.VideoConsultDetailViewModel, UI.Views.VideoConsult.VideoConsultAccessRoomPage>(builder);
             RegisterPage<FlowSurveyHistoryViewModel, FlowProcess.FlowSurveyHistoryPage>(builder);
             RegisterPage<CompletedHistoryViewModel, FlowProcess.CompletedHistoryPage>(builder);
             RegisterRenderViewModel<FlowCompletedSurveyProcessViewModel, FlowProcess.CompletedHistoryFlowProcessPage>(builder);

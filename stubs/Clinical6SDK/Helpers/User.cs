@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 
 namespace Clinical6SDK.Helpers
 {
-    public class User
+    public partial class User
     {
         [JsonProperty("id")]
         public int Id { get; set; }

@@ -41,6 +41,14 @@ namespace Xamarin.Forms.Clinical6.Core.Models
         [JsonProperty("api")]
         public Opentok Api { get; set; }
     }
+    // A consultation as the list and the sessions hold it, with the video service's session.
+    public class VideoConsult : Clinical6SDK.Helpers.Consultation
+    {
+        public new bool Selected { get; set; }
+
+        public Opentok Api { get; set; }
+    }
+
     public class VideoConsults
     {
         [JsonProperty("id")]

@@ -18,7 +18,7 @@ namespace Xamarin.Forms.Clinical6.Core.Services
 
         static readonly string[] Keys =
         {
-            "AuthToken", "DeviceId", "UserId", "RegisteredEmail", "HasPin", "TermsOfUseAccepted", "StudySettings", "CurrentLanguage", "VerificationCode"
+            "AuthToken", "DeviceId", "UserId", "RegisteredEmail", "HasPin", "TermsOfUseAccepted", "StudySettings", "CurrentLanguage", "VerificationCode", "VideoSession", "DateVideoSession"
         };
 
         static T Get<T>(string key)
@@ -52,6 +52,8 @@ namespace Xamarin.Forms.Clinical6.Core.Services
         public Task<int?> GetSiteMemberId() => Task.FromResult(Application.Current?.Properties.TryGetValue("SiteMember", out var id) == true && id != null ? (int?)System.Convert.ToInt32(id) : null);
         public Task<string> GetRegisteredEmail() => Task.FromResult(Get<string>("RegisteredEmail"));
         public Task SaveRegisteredEmail(string email) => Save("RegisteredEmail", email);
+        public Task SaveVideoSession(string consultationId) => Save("VideoSession", consultationId);
+        public Task SaveDateVideoSession(string ticks) => Save("DateVideoSession", ticks);
         public Task<bool> GetHasPin() => Task.FromResult(Get<bool>("HasPin"));
         public Task SaveHasPin(bool hasPin) => Save("HasPin", hasPin);
         public Task<bool> GetTermsOfUseAccepted() => Task.FromResult(Get<bool>("TermsOfUseAccepted"));

@@ -32,5 +32,10 @@ namespace Xamarin.Forms.Clinical6.Core.Services
         Task SaveVerificationCode(string code);
         Task ClearLocalData();
         Task ClearAll();
+
+        // The video consultation a session was started for, and when.
+        Task SaveVideoSession(string consultationId);
+
+        Task SaveDateVideoSession(string ticks);
     }
 }

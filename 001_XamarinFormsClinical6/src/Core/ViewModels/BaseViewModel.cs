@@ -65,7 +65,9 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
         {
         }
 
-        public T InitParam { get; set; }
+        T _initParam;
+
+        public T InitParam { get => _initParam; set => SetProperty(ref _initParam, value); }
 
         internal override void SetInitParam(object parameter)
         {

@@ -27,6 +27,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
             ["appointments"] = (navigation, menu) => navigation.Push<AppointmentsViewModel>(),
             ["activity_history"] = (navigation, menu) => navigation.Push<FlowSurveyHistoryViewModel>(),
             ["site_contacts"] = (navigation, menu) => navigation.Push<SiteContactsViewModel>(),
+            ["video_consults"] = (navigation, menu) => navigation.Push<VideoConsult.VideoConsultListViewModel>(),
             ["user_guide"] = (navigation, menu) => navigation.Push<UserGuideViewModel>(),
             ["videos"] = (navigation, menu) => navigation.Push<VideoListViewModel>(),
             ["information_pages"] = (navigation, menu) => navigation.Push<GenericHtmlListViewModel, GenericHtmlListInitParam>(new GenericHtmlListInitParam(menu.Title)),

@@ -13,7 +13,6 @@ using ZXing;
 using Newtonsoft.Json;
 using Xamarin.Forms.Clinical6.Core.Models;
 using System.Collections.Generic;
-using Plugin.Media.Abstractions;
 using JsonApiSerializer.JsonApi;
 using Xamarin.Essentials;
 using Xamarin.Forms.Clinical6.Core.Resources;
@@ -222,7 +221,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels.VideoConsult
 
         public async Task NavigateConsultActionTask()
         {
-            if (SelectedItem.VideoConsult.VideoStatus == VideoStatus.started_uploading || SelectedItem.VideoConsult.VideoStatus == VideoStatus.started_uploading)
+            if (SelectedItem.VideoConsult.VideoStatus == VideoStatus.started_uploading || SelectedItem.VideoConsult.VideoStatus == VideoStatus.uploaded)
             {
                 IPermissionManager perMissionManager = DependencyService.Get<IPermissionManager>();
 

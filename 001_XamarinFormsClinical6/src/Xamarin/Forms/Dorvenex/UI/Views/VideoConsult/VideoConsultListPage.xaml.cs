@@ -4,11 +4,11 @@
  * disappears, and tapped rows are deselected at once.
  */
 using System;
-using Xamarin.Forms.Dorvenex.Core.ViewModels.VideoConsult;
-using Xamarin.Forms.Dorvenex.Views;
+using Xamarin.Forms.Clinical6.Core.ViewModels.VideoConsult;
+using Xamarin.Forms.Clinical6.Views;
 using Xamarin.Forms.Xaml;
 
-namespace Xamarin.Forms.Dorvenex.UI.Views.VideoConsult
+namespace Xamarin.Forms.Clinical6.UI.Views.VideoConsult
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class VideoConsultListPage : BaseContentPage<VideoConsultListViewModel>

@@ -3,10 +3,10 @@
  * view model to report when there is no internet.
  */
 using Xamarin.Essentials;
-using Xamarin.Forms.Dorvenex.Core.ViewModels.VideoConsult;
+using Xamarin.Forms.Clinical6.Core.ViewModels.VideoConsult;
 using Xamarin.Forms.Xaml;
 
-namespace Xamarin.Forms.Dorvenex.UI.Views.VideoConsult
+namespace Xamarin.Forms.Clinical6.UI.Views.VideoConsult
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class VideoConsultRoomPage : BaseContentPage<VideoConsultWaitingRoomViewModel>
@@ -15,6 +15,7 @@ namespace Xamarin.Forms.Dorvenex.UI.Views.VideoConsult
         public VideoConsultRoomPage()
         {
             InitializeComponent();
+            call.Ended += (sender, e) => ViewModel.DiplayAlert(null);
         }
         #endregion
 
