@@ -47,6 +47,8 @@ namespace Clinical6Server
 
         public List<Consultation> Consultations { get; set; } = new List<Consultation>();
 
+        public List<ConsentGrant> ConsentGrants { get; set; } = new List<ConsentGrant>();
+
         // The push ids of the devices this user signed in on or updated.
         public List<string> PushIds { get; set; } = new List<string>();
 
@@ -211,6 +213,16 @@ namespace Clinical6Server
         public List<int> Participants { get; set; } = new List<int>();
 
         public List<string> Events { get; set; } = new List<string>();
+    }
+
+    // A consent to sign at its sign URL; an error (e.g. a bad phone number) keeps it from being signed.
+    public class ConsentGrant
+    {
+        public int Id { get; set; }
+
+        public bool Signed { get; set; }
+
+        public string Error { get; set; }
     }
 
     public class Appointment

@@ -28,6 +28,52 @@ namespace Clinical6Server
             app.MapGet("/v3/mobile_users/{id}/video_consultations", Consultations);
             app.MapPost("/v3/video_consultation/events", ConsultationEvent);
             app.MapPost("/v3/video_consultation_join", JoinConsultation);
+            app.MapGet("/v3/mobile_users/{id}/consent/grants", ConsentGrants);
+            app.MapGet("/v3/mobile_users/{id}/consent/available_strategies", ConsentStrategies);
+            app.MapGet("/consent/sign/{id}", SignConsent);
+        }
+
+        static IResult ConsentGrants(string id, HttpContext context, Study study)
+        {
+            lock (study.Sync)
+            {
+                var root = Root(context.Request);
+                return Owner(context, study, id, out var user) ?? JsonApi.Document(JsonApi.Array(user.ConsentGrants.Select(g => JsonApi.Resource("consent/grants", g.Id, new JsonObject
+                {
+                    ["sign_url"] = $"{root}/consent/sign/{g.Id}",
+                    ["error_response"] = g.Error == null ? null : new JsonObject { ["errors"] = new JsonArray(new JsonObject { ["title"] = "invalid_phone", ["details"] = new JsonArray(g.Error) }) }
+                }))));
+            }
+        }
+
+        // One open strategy for each grant not signed yet.
+        static IResult ConsentStrategies(string id, HttpContext context, Study study)
+        {
+            lock (study.Sync)
+            {
+                return Owner(context, study, id, out var user) ?? JsonApi.Document(JsonApi.Array(user.ConsentGrants.Where(g => !g.Signed).Select(g =>
+                    JsonApi.Resource("consent/available_strategies", g.Id, new JsonObject { ["strategy_type"] = "electronic" }))));
+            }
+        }
+
+        // The signing page (the e-signature service's stand-in): loading it signs the grant; once all are
+        // signed, the participant's consent is complete.
+        static IResult SignConsent(string id, Study study)
+        {
+            lock (study.Sync)
+            {
+                var user = study.Users.FirstOrDefault(u => u.ConsentGrants.Any(g => g.Id.ToString() == id && g.Error == null));
+                if (user == null)
+                {
+                    return Results.NotFound();
+                }
+                user.ConsentGrants.First(g => g.Id.ToString() == id).Signed = true;
+                if (user.ConsentGrants.All(g => g.Signed) && (user.AccountState == "consent" || user.AccountState == "consenting"))
+                {
+                    user.AccountState = user.SiteMember.Status = "active";
+                }
+                return Results.Content("<html><body>Signed. You can close this page.</body></html>", "text/html");
+            }
         }
 
         static IResult Consultations(string id, HttpContext context, Study study)

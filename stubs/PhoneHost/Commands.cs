@@ -163,6 +163,9 @@ namespace PhoneHost
             // The video call's own control (a device stand-in): ending the call.
             foreach (var line in screen.Lines.Where(l => l.Element is Xamarin.Forms.Clinical6.UI.Controls.VideoCallView))
                 targets.Add(new Target { Names = new[] { "End call" }, Act = _ => { ((Xamarin.Forms.Clinical6.UI.Controls.VideoCallView)line.Element).SendEnded(); return null; } });
+            // A consent's signing page is closed as the signer would close it.
+            foreach (var line in screen.Lines.Where(l => l.Element is Xamarin.Forms.Clinical6.UI.Controls.CustomWebView))
+                targets.Add(new Target { Names = new[] { "Close page" }, Act = _ => { ((Xamarin.Forms.Clinical6.UI.Controls.CustomWebView)line.Element).IsClosing = true; return null; } });
             foreach (var item in screen.Toolbar)
                 targets.Add(new Target { Names = Names(item, item.Text), Act = _ => Activate(item) });
             if (screen.Tabs != null)

@@ -137,9 +137,29 @@ namespace PhoneHost
             // What the platform draws for a video player and a web view: what they were given.
             Xamarin.Forms.Clinical6.UI.Controls.VideoCallView call => "[video call: session " + call.Session + "]",
             Xamarin.Forms.Clinical6.UI.Controls.VideoPlayer video => "[video: " + (video.Source as Xamarin.Forms.Clinical6.UI.Controls.UriVideoSource)?.Uri + "]",
-            WebView web => "[web: " + (web.Source is UrlWebViewSource url ? url.Url : PageText((web.Source as HtmlWebViewSource)?.Html)) + "]",
+            WebView web => "[web: " + (web.Source is UrlWebViewSource url ? Load(web, url.Url) : PageText((web.Source as HtmlWebViewSource)?.Html)) + "]",
             _ => null,
         };
+
+        static readonly ConditionalWeakTable<WebView, string> loaded = new ConditionalWeakTable<WebView, string>();
+
+        // A web view loads the page at its address once, when it is first shown with it.
+        static string Load(WebView web, string url)
+        {
+            if (!loaded.TryGetValue(web, out var last) || last != url)
+            {
+                loaded.AddOrUpdate(web, url);
+                try
+                {
+                    using (var client = new System.Net.Http.HttpClient())
+                        client.GetAsync(url).Wait();
+                }
+                catch (Exception)
+                {
+                }
+            }
+            return url;
+        }
 
         // The text an HTML page shows: without its head, styles and tags.
         static string PageText(string html) => html == null ? "" : System.Text.RegularExpressions.Regex.Replace(

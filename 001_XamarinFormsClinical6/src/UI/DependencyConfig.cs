@@ -67,6 +67,9 @@ namespace Xamarin.Forms.Clinical6.UI
             RegisterPage<GenericHtmlViewModel, GenericHtmlPage>(builder);
             RegisterPage<VideoListViewModel, VideoListPage>(builder);
             RegisterPage<VideoPlayerViewModel, VideoPlayerPage>(builder);
+            RegisterPage<RemoteConsentViewModel, RemoteConsentPage>(builder);
+            RegisterPage<RemoteConsentCompletedViewModel, RemoteConsentCompletedPage>(builder);
+            RegisterPage<ConsentStatusViewModel, UI.Views.Login.ConsentStatusPage>(builder);
             RegisterPage<Core.ViewModels.VideoConsult.VideoConsultListViewModel, UI.Views.VideoConsult.VideoConsultListPage>(builder);
             RegisterPage<Core.ViewModels.VideoConsult.VideoConsultWaitingRoomViewModel, UI.Views.VideoConsult.VideoConsultRoomPage>(builder);
             RegisterPage<Core.ViewModels.VideoConsult.VideoConsultDetailViewModel, UI.Views.VideoConsult.VideoConsultAccessRoomPage>(builder);

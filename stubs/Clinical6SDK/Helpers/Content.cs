@@ -51,9 +51,16 @@ namespace Clinical6SDK.Services
         public Task<List<Content>> Get(string contentType) => Send<List<Content>>(HttpMethod.Get, $"/v3/contents?filters[content_type]={contentType}", null);
     }
 
-    // The errors of a refused request.
+    // The errors of a refused request; an error may list the details of what was refused.
     public class ErrorResponse
     {
-        public List<JsonApiSerializer.JsonApi.Error> Errors { get; set; } = new List<JsonApiSerializer.JsonApi.Error>();
+        [JsonProperty("errors")]
+        public List<ErrorDetail> Errors { get; set; } = new List<ErrorDetail>();
+    }
+
+    public class ErrorDetail : JsonApiSerializer.JsonApi.Error
+    {
+        [JsonProperty("details")]
+        public List<string> DetailErros { get; set; } = new List<string>();
     }
 }

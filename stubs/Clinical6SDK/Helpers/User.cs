@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 
 namespace Clinical6SDK.Helpers
 {
-    public partial class User
+    public partial class User : Clinical6SDK.Models.UserModel
     {
         [JsonProperty("id")]
         public int Id { get; set; }
@@ -33,8 +33,6 @@ namespace Clinical6SDK.Helpers
         [JsonProperty("time_zone")]
         public string TimeZone { get; set; }
 
-        [JsonProperty("profile")]
-        public Profile Profile { get; set; }
 
         [JsonProperty("site_member")]
         public SiteMember SiteMember { get; set; }

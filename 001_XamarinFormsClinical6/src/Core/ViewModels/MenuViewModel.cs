@@ -28,6 +28,14 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
             ["activity_history"] = (navigation, menu) => navigation.Push<FlowSurveyHistoryViewModel>(),
             ["site_contacts"] = (navigation, menu) => navigation.Push<SiteContactsViewModel>(),
             ["video_consults"] = (navigation, menu) => navigation.Push<VideoConsult.VideoConsultListViewModel>(),
+            ["remote_consent"] = async (navigation, menu) =>
+            {
+                var clinical6 = new Clinical6SDK.Clinical6Instance();
+                var grants = await clinical6.GetChildren<List<Clinical6SDK.Models.ConsentGrants>>(clinical6.User, new Clinical6SDK.Models.ConsentGrants().Type);
+                if (grants.Count > 0)
+                    await navigation.Push<RemoteConsentViewModel, Clinical6SDK.Models.ConsentGrants>(grants[0]);
+            },
+            ["consent_status"] = (navigation, menu) => navigation.Push<ConsentStatusViewModel>(),
             ["user_guide"] = (navigation, menu) => navigation.Push<UserGuideViewModel>(),
             ["videos"] = (navigation, menu) => navigation.Push<VideoListViewModel>(),
             ["information_pages"] = (navigation, menu) => navigation.Push<GenericHtmlListViewModel, GenericHtmlListInitParam>(new GenericHtmlListInitParam(menu.Title)),

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using FormsToolkit;
 using Xamarin.Forms;
 using Xamarin.Forms.Clinical6.Core.ViewModels;
 using Xamarin.Forms.Clinical6.Views;

@@ -4,11 +4,11 @@
  */
 using System;
 using Xamarin.Essentials;
-using Xamarin.Forms.Dorvenex.Core.ViewModels;
-using Xamarin.Forms.Dorvenex.Views;
+using Xamarin.Forms.Clinical6.Core.ViewModels;
+using Xamarin.Forms.Clinical6.Views;
 using Xamarin.Forms.Xaml;
 
-namespace Xamarin.Forms.Dorvenex.UI.Views
+namespace Xamarin.Forms.Clinical6.UI.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RemoteConsentPage : BaseContentPage<RemoteConsentViewModel>
