@@ -49,6 +49,11 @@ namespace Clinical6Server
 
         public List<ConsentGrant> ConsentGrants { get; set; } = new List<ConsentGrant>();
 
+        // The study payment balance and the amounts redeemed from it.
+        public decimal Balance { get; set; }
+
+        public List<decimal> Redemptions { get; set; } = new List<decimal>();
+
         // The push ids of the devices this user signed in on or updated.
         public List<string> PushIds { get; set; } = new List<string>();
 

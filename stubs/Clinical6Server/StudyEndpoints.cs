@@ -31,6 +31,41 @@ namespace Clinical6Server
             app.MapGet("/v3/mobile_users/{id}/consent/grants", ConsentGrants);
             app.MapGet("/v3/mobile_users/{id}/consent/available_strategies", ConsentStrategies);
             app.MapGet("/consent/sign/{id}", SignConsent);
+            app.MapGet("/v3/mobile_users/{id}/amazon_payments", Balance);
+            app.MapPost("/v3/mobile_users/{id}/amazon_payments/redemptions", Redeem);
+        }
+
+        static IResult Balance(string id, HttpContext context, Study study)
+        {
+            lock (study.Sync)
+            {
+                return Owner(context, study, id, out var user) ?? JsonApi.Document(JsonApi.Resource("amazon_payments", user.Id, new JsonObject { ["balance"] = user.Balance }));
+            }
+        }
+
+        // Redeems the whole balance: the amount sent must be it, and there must be one.
+        static async Task<IResult> Redeem(string id, HttpContext context, Study study)
+        {
+            var attributes = await Attributes(context.Request);
+            if (attributes == null)
+            {
+                return BadBody();
+            }
+            lock (study.Sync)
+            {
+                var error = Owner(context, study, id, out var user);
+                if (error != null)
+                {
+                    return error;
+                }
+                if (!decimal.TryParse(Text(attributes, "amount"), System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var amount) || amount <= 0 || amount != user.Balance)
+                {
+                    return JsonApi.Error(422, "invalid_amount", "Only the whole balance can be redeemed, and there is none left");
+                }
+                user.Redemptions.Add(amount);
+                user.Balance = 0;
+                return JsonApi.Document(JsonApi.Resource("amazon_payment_redemptions", study.NextId(), new JsonObject { ["amount"] = amount }), status: 201);
+            }
         }
 
         static IResult ConsentGrants(string id, HttpContext context, Study study)

@@ -37,6 +37,8 @@ namespace Xamarin.Forms.Clinical6.UI
             builder.RegisterType<ApiRequestFactory>().As<IApiRequestFactory>().SingleInstance();
             builder.RegisterType<PolicyVerificationService>().As<IPolicyVerificationService>().SingleInstance();
             builder.RegisterType<FlowProcessService>().As<IFlowProcessService>().SingleInstance();
+            builder.RegisterType<AmazonPaymentService>().As<IAmazonPaymentService>();
+            builder.RegisterType<Clinical6SDK.Services.Clinical6MobileUserService>().As<Clinical6SDK.Services.IClinical6MobileUserService>();
             builder.RegisterType<Clinical6Instance>().As<IClinical6Instance>();
 
             RegisterPage<AppInitViewModel, AppInitPage>(builder);
@@ -68,6 +70,9 @@ namespace Xamarin.Forms.Clinical6.UI
             RegisterPage<VideoListViewModel, VideoListPage>(builder);
             RegisterPage<VideoPlayerViewModel, VideoPlayerPage>(builder);
             RegisterPage<RemoteConsentViewModel, RemoteConsentPage>(builder);
+            RegisterPage<AmazonRedeemPaymentViewModel, UI.Views.AmazonPayments.AmazonRedeemPaymentPage>(builder);
+            RegisterPage<AmazonRedeemPaymentConfirmViewModel, UI.Views.AmazonPayments.AmazonRedeemPaymentConfirmPage>(builder);
+            RegisterPage<AmazonRedeemPaymentFinishViewModel, UI.Views.AmazonPayments.AmazonRedeemPaymentFinishPage>(builder);
             RegisterPage<RemoteConsentCompletedViewModel, RemoteConsentCompletedPage>(builder);
             RegisterPage<ConsentStatusViewModel, UI.Views.Login.ConsentStatusPage>(builder);
             RegisterPage<Core.ViewModels.VideoConsult.VideoConsultListViewModel, UI.Views.VideoConsult.VideoConsultListPage>(builder);

@@ -10,7 +10,7 @@ namespace Clinical6SDK.Helpers
     public partial class User : Clinical6SDK.Models.UserModel
     {
         [JsonProperty("id")]
-        public int Id { get; set; }
+        public int? Id { get; set; }
 
         [JsonProperty("type")]
         public string Type { get; set; } = "mobile_users";

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the client SDK: the signed-in user as a model (with its profile), a consent grant
- * (where to sign, or the error that keeps it from being signed), and a consent strategy still
- * open for the user.
+ * (where to sign, or the error that keeps it from being signed), a consent strategy still open
+ * for the user, and the user's payment balance and a redemption of it.
  */
 using Newtonsoft.Json;
 
@@ -38,5 +38,29 @@ namespace Clinical6SDK.Models
 
         [JsonProperty("strategy_type")]
         public string StrategyType { get; set; }
+    }
+
+    public class AmazonPayment
+    {
+        [JsonProperty("id")]
+        public int Id { get; set; }
+
+        [JsonProperty("type")]
+        public string Type { get; set; } = "amazon_payments";
+
+        [JsonProperty("balance")]
+        public decimal Balance { get; set; }
+    }
+
+    public class RedeemPayment
+    {
+        [JsonProperty("type")]
+        public string Type { get; set; } = "amazon_payment_redemptions";
+
+        [JsonProperty("user_id")]
+        public string UserId { get; set; }
+
+        [JsonProperty("amount")]
+        public string Amount { get; set; }
     }
 }

@@ -178,7 +178,7 @@ namespace Xamarin.Forms.Clinical6.Core.Services
         // Sends the time zone of the user's profile (the user's Id is the profile's).
         public async Task<T> UpdateUserProfileTimezoneWithErrorResponse<T>(User user, string message)
         {
-            var profile = new Profile { Id = user.Id, TimeZone = user.TimeZone };
+            var profile = new Profile { Id = user.Id ?? 0, TimeZone = user.TimeZone };
             var result = await (await Api()).Send<T>(new HttpMethod("PATCH"), $"/v3/profiles/{user.Id}", JsonApiConvert.Serialize(profile));
             Console.WriteLine(message);
             return result;

@@ -35,6 +35,12 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
                 if (grants.Count > 0)
                     await navigation.Push<RemoteConsentViewModel, Clinical6SDK.Models.ConsentGrants>(grants[0]);
             },
+            ["payments"] = async (navigation, menu) =>
+            {
+                var payments = AppContainer.Current.Resolve<IAmazonPaymentService>();
+                var balance = await payments.GetAmazonPayments(new Clinical6SDK.Clinical6Instance().User.Id.ToString());
+                await navigation.Push<AmazonRedeemPaymentViewModel, Clinical6SDK.Models.AmazonPayment>(balance);
+            },
             ["consent_status"] = (navigation, menu) => navigation.Push<ConsentStatusViewModel>(),
             ["user_guide"] = (navigation, menu) => navigation.Push<UserGuideViewModel>(),
             ["videos"] = (navigation, menu) => navigation.Push<VideoListViewModel>(),

@@ -3,12 +3,12 @@
  * the tap handler, so both behave the same.
  */
 using System;
-using Xamarin.Forms.Dorvenex.Core.ViewModels;
-using Xamarin.Forms.Dorvenex.UI.Views;
-using Xamarin.Forms.Dorvenex.Views;
+using Xamarin.Forms.Clinical6.Core.ViewModels;
+using Xamarin.Forms.Clinical6.UI.Views;
+using Xamarin.Forms.Clinical6.Views;
 using Xamarin.Forms.Xaml;
 
-namespace Xamarin.Forms.Dorvenex.UI.Views.AmazonPayments
+namespace Xamarin.Forms.Clinical6.UI.Views.AmazonPayments
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AmazonRedeemPaymentConfirmPage : BaseContentPage<AmazonRedeemPaymentConfirmViewModel>

@@ -2,10 +2,10 @@
  * Final gift-card payment screen, shown without a navigation bar. Unlike the earlier payment
  * steps, it sets no custom back action.
  */
-using Xamarin.Forms.Dorvenex.Core.ViewModels;
+using Xamarin.Forms.Clinical6.Core.ViewModels;
 using Xamarin.Forms.Xaml;
 
-namespace Xamarin.Forms.Dorvenex.UI.Views.AmazonPayments
+namespace Xamarin.Forms.Clinical6.UI.Views.AmazonPayments
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AmazonRedeemPaymentFinishPage : BaseContentPage<AmazonRedeemPaymentFinishViewModel>

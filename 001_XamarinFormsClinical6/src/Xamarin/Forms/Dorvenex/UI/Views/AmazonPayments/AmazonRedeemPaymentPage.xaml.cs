@@ -4,11 +4,11 @@
  */
 using System;
 using Xamarin.Forms.Xaml;
-using Xamarin.Forms.Dorvenex.Core.ViewModels;
-using Xamarin.Forms.Dorvenex.UI.Views;
-using Xamarin.Forms.Dorvenex.Views;
+using Xamarin.Forms.Clinical6.Core.ViewModels;
+using Xamarin.Forms.Clinical6.UI.Views;
+using Xamarin.Forms.Clinical6.Views;
 
-namespace Xamarin.Forms.Dorvenex.UI.Views.AmazonPayments
+namespace Xamarin.Forms.Clinical6.UI.Views.AmazonPayments
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AmazonRedeemPaymentPage : BaseContentPage<AmazonRedeemPaymentViewModel>
