@@ -215,15 +215,13 @@ namespace Clinical6Server
             }
         }
 
-        // A study's verification code gives the address of its API.
+        // A study's verification code gives the address of its API; an unknown code gives none.
         static IResult VerificationCode(string code, HttpContext context, Study study)
         {
             lock (study.Sync)
             {
                 var key = study.VerificationCodes.Keys.FirstOrDefault(k => string.Equals(k, code?.Trim(), StringComparison.OrdinalIgnoreCase));
-                return key == null
-                    ? JsonApi.Error(404, "invalid_code", "That verification code is not known")
-                    : JsonApi.Document(JsonApi.Resource("verification_codes", key, new JsonObject { ["hostname"] = study.VerificationCodes[key].Replace("{root}", Root(context.Request)) }));
+                return JsonApi.Document(JsonApi.Resource("verification_codes", key ?? code, new JsonObject { ["hostname"] = key == null ? null : study.VerificationCodes[key].Replace("{root}", Root(context.Request)) }));
             }
         }
     }

@@ -43,6 +43,9 @@ namespace Xamarin.Forms.Clinical6.UI
 
             RegisterPage<AppInitViewModel, AppInitPage>(builder);
             RegisterPage<NoInternetViewModel, NoInternetPage>(builder);
+            RegisterPage<VerificationCodeViewModel, VerificationCodePage>(builder);
+            RegisterPage<EndpointChangeViewModel, EndpointChangePage>(builder);
+            RegisterPage<UserLoadViewModel, UserLoadPage>(builder);
             RegisterViewModel<LoginPMAViewModel>(builder);
             RegisterPage<AboutViewModel, AboutPage>(builder);
             RegisterPage<PoliciesViewModel, PoliciesPage>(builder);

@@ -7,6 +7,9 @@ namespace Xamarin.Forms.Clinical6.Core.Helpers
 {
     public static class Settings
     {
+        // When the participant last consented (cleared when the study address changes).
+        public static string LastConsentedAt { get => GetProperty(nameof(LastConsentedAt)); set => SetProperty(nameof(LastConsentedAt), value); }
+
         public static string GetProperty(string key)
         {
             return Preferences.Get(key, null);

@@ -9,7 +9,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
         private readonly IUserService _userService;
         private readonly IDialogService _dialogService;
 
-        protected UserLoadViewModel(INavigationService navigationService,
+        public UserLoadViewModel(INavigationService navigationService,
                                     IUserService userService,
                                     IDialogService dialogService)
         : base(navigationService)
@@ -21,7 +21,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
         protected override Task InitImplementation()
         {
             Console.WriteLine("InitImplementation");
-            return null;
+            return Task.CompletedTask;
         }
     }
 }

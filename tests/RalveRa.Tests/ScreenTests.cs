@@ -1,0 +1,74 @@
+/*
+ * The framework's screens RalveRa reaches only through options a caller sets: the verification
+ * code, the endpoint change, no internet and the user load before start.
+ */
+using System.Collections.Generic;
+using Xamarin.Forms.Clinical6;
+using Xamarin.Forms.Clinical6.Core.Helpers;
+using Xamarin.Forms.Clinical6.ViewModels;
+using Xunit;
+
+namespace RalveRa.Tests
+{
+    public class ScreenTests : StudyAppTest
+    {
+        public ScreenTests(ServerFixture server) : base(server)
+        {
+        }
+
+        string StartWith(System.Action<global::RalveRa.App> options)
+        {
+            Xamarin.Essentials.SecureStorage.Folder = Phone.DataFolder;
+            Xamarin.Essentials.Preferences.Set("ApiRoot", Server.Root);
+            Phone.Start(() => new global::RalveRa.App(), app => options((global::RalveRa.App)app));
+            return Phone.Do("show");
+        }
+
+        [Fact]
+        public void AVerificationCodeFindsTheStudy()
+        {
+            var screen = StartWith(app =>
+            {
+                app.CreateMainPage();
+                MainService.Instance.IsVerificationCodeEnabled = true;
+            });
+            Assert.Contains(T("VerificationCodeTitle"), screen);
+
+            Do("type " + T("VerificationCodePlaceHolder") + " NOPE");
+            Assert.Contains(T("VerificationCodeError"), Do("tap " + T("VerificationCodeNext")));
+            Do("type " + T("VerificationCodePlaceHolder") + " STUDY1");
+            Assert.Contains(T("EmailPMAPageLabelSignInHeader"), Do("tap " + T("VerificationCodeNext")));
+            var stored = new Xamarin.Forms.Clinical6.Core.Services.CacheService().GetAPIStudySettings().Result;
+            Assert.Contains(stored, setting => setting.Id == "BaseUrl" && setting.SettingsAttributes.Value.ToString().TrimEnd('/') == Server.Root.TrimEnd('/'));
+        }
+
+        [Fact]
+        public void TheEndpointChangeStoresTheChosenAddress()
+        {
+            Start();
+            var pairs = new Dictionary<string, string> { [Server.Root] = "key-a", ["http://127.0.0.1:5999/"] = "key-b" };
+            Phone.Loop.Invoke(() => MainService.CurrentNavigationService.PushModal<EndpointChangeViewModel, EndpointChangeViewModel.InitValues>(
+                new EndpointChangeViewModel.InitValues { EndpointPairs = pairs }));
+            Assert.Contains(Server.Root, Do("show"));
+
+            Do("pick " + T("EndpointChangeTitle") + " http://127.0.0.1:5999/");
+            Assert.Contains("Endpoint changed", Do("tap " + T("EndpointChangeButton")));
+            Assert.Equal("http://127.0.0.1:5999/", Settings.GetProperty("ApiRoot"));
+            Assert.Equal("key-b", Settings.GetProperty("MobileApplicationKey"));
+        }
+
+        [Fact]
+        public void NoInternetAndUserLoadShowTheirPages()
+        {
+            var screen = StartWith(app =>
+            {
+                app.CreateMainPage();
+                app.MainPage = MainService.Instance.SetMainPage(app.MainPage, null, true);
+            });
+            Assert.Contains(T("UserLoadText"), screen);
+
+            Phone.Loop.Invoke(() => MainService.CurrentNavigationService.Push<NoInternetViewModel>());
+            Assert.Contains(T("NoInternetErrorTitle"), Do("show"));
+        }
+    }
+}
