@@ -16,6 +16,7 @@ namespace Clinical6Server
             app.MapGet("/v3/data_collection/flow_processes/{id}", GetFlowProcess);
             app.MapPost("/v3/sub_task_occurrences/{id}/sub_task_drafts", StartDraft);
             app.MapPost("/v3/data_collection/flow_process_values", AddValues);
+            app.MapGet("/v3/data_collection/flow_process_values", CompletedValues);
             app.MapGet("/v3/data_collection/flow_process_values/{id}", GetValues);
             app.MapPatch("/v3/data_collection/flow_process_values/{id}", UpdateValues);
         }
@@ -59,10 +60,15 @@ namespace Clinical6Server
             }
         }
 
+        // Answers sent on their own, for the flow process the relationship names.
         static async Task<IResult> AddValues(HttpContext context, Study study)
         {
-            var answers = await Attributes(context.Request);
-            if (answers == null)
+            JsonObject data;
+            try
+            {
+                data = JsonNode.Parse(await new StreamReader(context.Request.Body).ReadToEndAsync())?["data"] as JsonObject;
+            }
+            catch (System.Text.Json.JsonException)
             {
                 return BadBody();
             }
@@ -73,10 +79,35 @@ namespace Clinical6Server
                 {
                     return JsonApi.SignInNeeded();
                 }
-                var values = new FlowValues { Id = study.NextId() };
-                Store(values, answers);
+                int.TryParse(data?["relationships"]?["flow_process"]?["data"]?["id"]?.ToString(), out var flowId);
+                var values = new FlowValues { Id = study.NextId(), FlowId = flowId };
+                Store(values, data?["attributes"] as JsonObject ?? new JsonObject());
                 user.FlowProcessValues.Add(values);
                 return JsonApi.Document(JsonApi.Values(values), status: 201);
+            }
+        }
+
+        // The owner's completed answers to the flow filters[flow_process] names (id or permanent link):
+        // those sent on their own, and those of completed tasks.
+        static IResult CompletedValues(HttpContext context, Study study)
+        {
+            lock (study.Sync)
+            {
+                var user = SignedIn(context, study);
+                if (user == null)
+                {
+                    return JsonApi.SignInNeeded();
+                }
+                var name = context.Request.Query["filters[flow_process]"].ToString();
+                var flow = study.Flows.FirstOrDefault(f => f.Id.ToString() == name || f.PermanentLink == name);
+                var completed = user.FlowProcessValues.Where(v => flow != null && v.FlowId == flow.Id)
+                    .Select(v => (Values: v, Task: user.Tasks.FirstOrDefault(t => t.Id == v.TaskId)))
+                    .Where(e => e.Values.TaskId == null || e.Task?.Status == "completed");
+                return JsonApi.Document(JsonApi.Array(completed.Select(e => JsonApi.Resource("data_collection__flow_process_values", e.Values.Id, new JsonObject
+                {
+                    ["flow_process_name"] = flow.Name,
+                    ["submitted_at"] = JsonApi.Date(e.Task?.ResolvedAt ?? e.Values.SubmittedAt)
+                }))));
             }
         }
 
@@ -127,6 +158,7 @@ namespace Clinical6Server
         static void Store(FlowValues values, JsonObject answers)
         {
             values.Answers = answers.ToDictionary(a => a.Key, a => a.Value?.DeepClone());
+            values.SubmittedAt = DateTimeOffset.UtcNow;
         }
     }
 }

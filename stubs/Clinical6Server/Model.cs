@@ -249,6 +249,9 @@ namespace Clinical6Server
         public int? TaskId { get; set; }
 
         public Dictionary<string, JsonNode> Answers { get; set; } = new Dictionary<string, JsonNode>();
+
+        // When the answers were last sent.
+        public DateTimeOffset? SubmittedAt { get; set; }
     }
 
     public class UserNotification

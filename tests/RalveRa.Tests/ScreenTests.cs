@@ -62,13 +62,33 @@ namespace RalveRa.Tests
         {
             var screen = StartWith(app =>
             {
-                app.CreateMainPage();
+                MainService.Instance.IsLoginPMA = true;
                 app.MainPage = MainService.Instance.SetMainPage(app.MainPage, null, true);
             });
             Assert.Contains(T("UserLoadText"), screen);
 
             Phone.Loop.Invoke(() => MainService.CurrentNavigationService.Push<NoInternetViewModel>());
             Assert.Contains(T("NoInternetErrorTitle"), Do("show"));
+        }
+
+        [Fact]
+        public void TheFlowSplashListsCompletedEntriesAndCreatesANewOne()
+        {
+            Start();
+            Do("type Email active@study.example");
+            Do("type Password Passw0rd!");
+            Do("tap Sign in");
+            var summary = new Xamarin.Forms.Clinical6.Core.Models.SimpleFlowSummary { PermanentLink = "daily_symptom_diary" };
+            Phone.Loop.Invoke(() => MainService.CurrentNavigationService.Push<Xamarin.Forms.Clinical6.Core.ViewModels.FlowProcessSplashViewModel, Xamarin.Forms.Clinical6.Core.ViewModels.FlowProcessInitValues>(
+                new Xamarin.Forms.Clinical6.Core.ViewModels.FlowProcessInitValues(summary, "Daily symptom diary", 1)));
+
+            var screen = Do("show");
+            Assert.Contains("- Daily symptom diary", screen);
+            screen = Do("item Daily symptom diary");
+            Assert.Contains("Think about the whole day.", screen);
+            Assert.Contains("Which symptoms did you have? | headache,  fatigue", screen);
+            Do("back");
+            Assert.Contains("How do you feel today?", Do("tap " + T("FlowProcessSplashCreateText")));
         }
     }
 }

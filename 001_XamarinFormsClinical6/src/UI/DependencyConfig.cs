@@ -46,6 +46,7 @@ namespace Xamarin.Forms.Clinical6.UI
             RegisterPage<VerificationCodeViewModel, VerificationCodePage>(builder);
             RegisterPage<EndpointChangeViewModel, EndpointChangePage>(builder);
             RegisterPage<UserLoadViewModel, UserLoadPage>(builder);
+            RegisterPage<FlowProcessSplashViewModel, FlowProcessSplashPage>(builder);
             RegisterViewModel<LoginPMAViewModel>(builder);
             RegisterPage<AboutViewModel, AboutPage>(builder);
             RegisterPage<PoliciesViewModel, PoliciesPage>(builder);

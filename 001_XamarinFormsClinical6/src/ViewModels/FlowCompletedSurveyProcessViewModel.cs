@@ -140,7 +140,7 @@ namespace Xamarin.Forms.Clinical6.ViewModels
 		{
 			get
 			{
-				if (Inputs.Count > 1)
+				if (Inputs.Count > 1 && Inputs[1].HasValue)
 				{
 					var result = Inputs[1].Value.Replace("[", "").Replace("]", "").Replace("\"", "").Replace("\n", string.Empty).Trim();
 
@@ -203,7 +203,7 @@ namespace Xamarin.Forms.Clinical6.ViewModels
 		{
 			get
 			{
-				if (Inputs.Count > 2)
+				if (Inputs.Count > 2 && Inputs[2].HasValue)
 				{
 					var result = Inputs[2].Value.Replace("[", "").Replace("]", "").Replace("\"", "").Replace("\n", string.Empty).Trim();
 
