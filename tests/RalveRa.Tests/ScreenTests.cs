@@ -90,5 +90,29 @@ namespace RalveRa.Tests
             Do("back");
             Assert.Contains("How do you feel today?", Do("tap " + T("FlowProcessSplashCreateText")));
         }
+
+        [Fact]
+        public void TheBarcodeServiceReadsWhatTheCameraSees()
+        {
+            Start();
+            var scanner = Xamarin.Forms.Clinical6.Core.AppContainer.Current.Resolve<Xamarin.Forms.Clinical6.Core.Services.IBarcodeService>();
+            ZXing.Mobile.PhoneCamera.Picture = null;
+            Assert.Null(scanner.Scan().Result);
+
+            var pixels = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200 } }.Write("KIT-4711");
+            using (var bitmap = new SkiaSharp.SKBitmap(pixels.Width, pixels.Height, SkiaSharp.SKColorType.Bgra8888, SkiaSharp.SKAlphaType.Premul))
+            {
+                System.Runtime.InteropServices.Marshal.Copy(pixels.Pixels, 0, bitmap.GetPixels(), pixels.Pixels.Length);
+                ZXing.Mobile.PhoneCamera.Picture = bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100).ToArray();
+            }
+            try
+            {
+                Assert.Equal("KIT-4711", scanner.Scan().Result);
+            }
+            finally
+            {
+                ZXing.Mobile.PhoneCamera.Picture = null;
+            }
+        }
     }
 }

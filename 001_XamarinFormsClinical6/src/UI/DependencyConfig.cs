@@ -38,6 +38,7 @@ namespace Xamarin.Forms.Clinical6.UI
             builder.RegisterType<PolicyVerificationService>().As<IPolicyVerificationService>().SingleInstance();
             builder.RegisterType<FlowProcessService>().As<IFlowProcessService>().SingleInstance();
             builder.RegisterType<AmazonPaymentService>().As<IAmazonPaymentService>();
+            builder.RegisterType<ZXingBarcodeService>().As<IBarcodeService>();
             builder.RegisterType<Clinical6SDK.Services.Clinical6MobileUserService>().As<Clinical6SDK.Services.IClinical6MobileUserService>();
             builder.RegisterType<Clinical6Instance>().As<IClinical6Instance>();
 
