@@ -18,8 +18,7 @@ namespace Clinical6SDK.Helpers
     {
         not_started,
         started_uploading,
-        uploaded,
-        finished
+        uploaded
     }
 
     public class Consultation

@@ -29,9 +29,6 @@ namespace Clinical6SDK.Helpers
 {
     public class Content : Models.JsonApiModel
     {
-        [JsonProperty("content_type")]
-        public string ContentType { get; set; }
-
         [JsonExtensionData]
         public IDictionary<string, JToken> Attributes { get; set; } = new Dictionary<string, JToken>();
 
