@@ -73,6 +73,8 @@ namespace PhoneHost
                         App.SendResume();
                         return null;
                     case "quit":
+                        // A phone sends the app to sleep before closing it, which saves its properties.
+                        App.SendSleep();
                         Quitting = true;
                         return null;
                     default:
@@ -209,7 +211,7 @@ namespace PhoneHost
         {
             var toggles = screen.Elements.Where(l => l.Element is CheckBox || l.Element is Switch || l.Element is SwitchCell).ToList();
             foreach (var toggle in toggles)
-                yield return new Target { Names = Names(toggle.Element, (toggle.Element as SwitchCell)?.Text), Act = _ => Toggle(toggle.Element) };
+                yield return new Target { Names = Names(toggle.Element, (toggle.Element as SwitchCell)?.Text), Act = _ => Touch(toggle) };
             // A check box next to a label: the first one in the label's row or parent, else one level further up.
             foreach (var line in screen.Lines.Where(l => l.Element is Label))
             {
@@ -217,8 +219,16 @@ namespace PhoneHost
                     ?? toggles.FirstOrDefault(t => IsInside(t.Element, line.Element.Parent))
                     ?? toggles.FirstOrDefault(t => IsInside(t.Element, line.Element.Parent?.Parent));
                 if (near != null)
-                    yield return new Target { Names = new[] { line.Text }, Act = _ => Toggle(near.Element) };
+                    yield return new Target { Names = new[] { line.Text }, Act = _ => Touch(near) };
             }
+        }
+
+        // A touch on an input-transparent check box goes to what lies beneath it (its row or a tap gesture), as on a phone.
+        string Touch(Line toggle)
+        {
+            if (!(toggle.Element is VisualElement view && view.InputTransparent))
+                return Toggle(toggle.Element);
+            return toggle.Row != null || FindGesture(toggle.Element, null) != null ? TapElement(toggle) : "? nothing happens on touching it";
         }
 
         static bool IsInside(Element element, Element ancestor)

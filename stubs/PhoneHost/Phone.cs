@@ -173,6 +173,8 @@ namespace PhoneHost
                 output.WriteLine(Do(line));
                 output.Flush();
             }
+            if (!Quitting)
+                Do("quit");
         }
 
         // The screen as text, with anything that happened since the last screen (errors, opened links) above it.

@@ -45,7 +45,7 @@ namespace RalveRa.Tests
             var code = Study.LastMail("active@study.example").Code;
 
             Assert.Contains(T("ForgotPinResetSuccessPageText"), Reset(code, "NewPass1!", "NewPass1!"));
-            Do("tap " + T("EmailPMAPageSignInBtnText"));
+            Assert.Contains(T("EmailPMAPageForgotPasswordText"), Restart());
             Assert.Contains(T("InvalidCredentialsBody"), SignIn("active@study.example", "Passw0rd!"));
             Do("tap OK");
             Assert.Contains("=== Home ===", SignIn("active@study.example", "NewPass1!"));

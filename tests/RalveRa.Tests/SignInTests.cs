@@ -72,18 +72,8 @@ namespace RalveRa.Tests
             Do("tap " + T("BiometricUseFingerprint"));
             Assert.Contains(string.Format(T("HomeWelcome"), "Jordan"), Do("tap Authenticate"));
 
-            Phone.Dispose();
-            var next = new PhoneHost.Phone(Phone.DataFolder);
-            next.Start(() => new global::RalveRa.App(), app => ((global::RalveRa.App)app).CreateMainPage());
-            try
-            {
-                Assert.Contains("Touch the fingerprint sensor", next.Do("show"));
-                Assert.Contains(string.Format(T("HomeWelcome"), "Jordan"), next.Do("tap Authenticate"));
-            }
-            finally
-            {
-                next.Dispose();
-            }
+            Assert.Contains("Touch the fingerprint sensor", Restart());
+            Assert.Contains(string.Format(T("HomeWelcome"), "Jordan"), Do("tap Authenticate"));
         }
 
         [Fact]

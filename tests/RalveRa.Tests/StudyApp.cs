@@ -45,7 +45,7 @@ namespace RalveRa.Tests
     public abstract class StudyAppTest : IDisposable
     {
         protected readonly ServerFixture Server;
-        protected readonly Phone Phone;
+        protected Phone Phone;
 
         protected StudyAppTest(ServerFixture server)
         {
@@ -63,6 +63,15 @@ namespace RalveRa.Tests
             Xamarin.Essentials.Preferences.Set("ApiRoot", Server.Root);
             Phone.Start(() => new global::RalveRa.App(), app => ((global::RalveRa.App)app).CreateMainPage());
             return Phone.Do("show");
+        }
+
+        // Closes the app as "quit" does and starts it again on the same phone.
+        protected string Restart()
+        {
+            Do("quit");
+            Phone.Dispose();
+            Phone = new Phone(Phone.DataFolder);
+            return Start();
         }
 
         protected string Do(string command) => Phone.Do(command);
