@@ -71,6 +71,6 @@ namespace RalveRa
             }
         }
 
-        static string GetFormattedDate(Notification notification) => notification == null ? string.Empty : notification.CreatedAt.Value.ToString("dd MMM yyyy '|' H:mm tt", CultureInfo.CurrentUICulture).ToUpper();
+        static string GetFormattedDate(Notification notification) => notification == null ? string.Empty : notification.CreatedAt.Value.ToString("dd MMM yyyy '|' h:mm tt", CultureInfo.CurrentUICulture).ToUpper();
     }
 }

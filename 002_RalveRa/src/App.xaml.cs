@@ -98,6 +98,7 @@ namespace RalveRa
     protected override void OnResume()
     {
         // Handle when your app resumes
+        InitialTimerEnabled = true;
         Device.StartTimer(TimeSpan.FromSeconds(2), () =>
         {
             if (_serviceClinical6.CheckExpirtionToken())
@@ -105,7 +106,7 @@ namespace RalveRa
                 Settings.SetProperty("SleepTime", DateTime.UtcNow.Ticks.ToString());
                 Xamarin.Forms.Clinical6.MainService.CurrentNavigationService.NavigatePage<SessionTimeOutViewModel>(false);
             }
-            return true;
+            return InitialTimerEnabled;
         });
 
     }

@@ -17,7 +17,7 @@ namespace RalveRa
 			{
 				Title = ViewModel.Patient.IsNotNull() && ViewModel.Patient.Inventory.IsNotNull() && ViewModel.Patient.Inventory.Machine.IsNotNull() && !string.IsNullOrWhiteSpace(ViewModel.Patient.Inventory.Machine.Name) ? $"{Title}: {ViewModel.Patient.Inventory.Machine.Name}" : "Patient Portal";
 
-				if (ViewModel.Patient.Patient.IsCaregiver)
+				if (ViewModel.Patient.IsNotNull() && ViewModel.Patient.Patient.IsCaregiver)
 					ToolbarItems?.Add(new ToolbarItem(Languages.TextResources.Home_LogOut, "navbar_close.png", () => Logout(), ToolbarItemOrder.Secondary, 0));
 				else
 					SetAutoLogout(seconds:AppSettings.AutoLogoutTime);

@@ -27,7 +27,7 @@ namespace PhoneHost
     {
         public static bool Enrolled { get; set; } = true;
 
-        public LocalAuthenticationType CanAuthenticationWith() => LocalAuthenticationType.None;
+        public LocalAuthenticationType CanAuthenticationWith() => LocalAuthenticationType.Fingerprint;
 
         public Task<bool> CanAuthenticate() => Task.FromResult(Enrolled);
 

@@ -46,6 +46,18 @@ namespace RalveRa.Tests
         }
 
         [Fact]
+        public void ClosingTheSigningPageWhenTheServerIsUnreachableShowsAnError()
+        {
+            OpenMenu();
+            Do("item Sign consent");
+            Do("tap " + T("BeginEsignatureProcessText"));
+            Reachable(false);
+            var screen = Do("tap Close page");
+            Assert.Contains(T("ErrorMessageRetry"), screen);
+            Assert.DoesNotContain(T("ConsentCompletedDescription"), screen);
+        }
+
+        [Fact]
         public void AGrantWithAnErrorShowsTheServersMessage()
         {
             lock (Study.Sync)

@@ -44,6 +44,24 @@ namespace RalveRa.Tests
         }
 
         [Fact]
+        public void ConsultationsAppearAfterARefreshThatFoundNone()
+        {
+            var statuses = Study.User(Email).Consultations.ToDictionary(c => c, c => c.VideoStatus);
+            lock (Study.Sync)
+            {
+                statuses.Keys.ToList().ForEach(c => c.VideoStatus = "not_started");
+            }
+            Assert.Contains(T("NoVideoConsultsText"), Open("Video consultations"));
+            lock (Study.Sync)
+            {
+                statuses.ToList().ForEach(s => s.Key.VideoStatus = s.Value);
+            }
+            var screen = Do("wait 21");
+            Assert.Contains("- Week 6 video visit", screen);
+            Assert.DoesNotContain(T("NoVideoConsultsText"), screen);
+        }
+
+        [Fact]
         public void TheAccessRoomJoinsAndEntersTheWaitingRoom()
         {
             Open("Video consultations");

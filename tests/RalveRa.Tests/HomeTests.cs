@@ -46,6 +46,18 @@ namespace RalveRa.Tests
         }
 
         [Fact]
+        public void ASiteWithoutAPrimaryContactStillShowsItsName()
+        {
+            lock (Study.Sync)
+            {
+                Study.Sites.Single().Contacts.ForEach(c => c.IsPrimaryContact = false);
+            }
+            var screen = SignIn();
+            Assert.Contains(Study.Sites.Single().Name, screen);
+            Assert.Contains(Study.Sites.Single().Location.City, screen);
+        }
+
+        [Fact]
         public void ContactOpensAMailToTheSite()
         {
             SignIn();
@@ -70,6 +82,20 @@ namespace RalveRa.Tests
 
             Study.AddNotification(Email, "New message", "Please call your site.");
             Assert.Contains("[" + T("AlertsText") + " (3)]", Do("wait 11"));
+        }
+
+        [Fact]
+        public void ARefreshShowsANewTaskInPlaceOfACompletedOne()
+        {
+            SignIn();
+            lock (Study.Sync)
+            {
+                Study.User(Email).Tasks.Single(t => t.Id == 301).Status = "completed";
+            }
+            Study.AddTask(Email, 2);
+            var screen = Do("wait 11");
+            Assert.Equal(2, screen.Split('\n').Count(l => l.Contains("(Start questionnaire)")));
+            Assert.DoesNotContain("Start diary", screen);
         }
 
         [Fact]

@@ -43,6 +43,21 @@ namespace RalveRa.Tests
         }
 
         [Fact]
+        public void AVerificationCodeThatCannotBeCheckedShowsTheError()
+        {
+            StartWith(app =>
+            {
+                Reachable(false);
+                app.CreateMainPage();
+                MainService.Instance.IsVerificationCodeEnabled = true;
+            });
+            Do("type " + T("VerificationCodePlaceHolder") + " STUDY1");
+            var screen = Do("tap " + T("VerificationCodeNext"));
+            Assert.Contains(T("VerificationCodeTitle"), screen);
+            Assert.Contains(T("VerificationCodeError"), screen);
+        }
+
+        [Fact]
         public void TheEndpointChangeStoresTheChosenAddress()
         {
             Start();
@@ -87,6 +102,7 @@ namespace RalveRa.Tests
             screen = Do("item Daily symptom diary");
             Assert.Contains("Think about the whole day.", screen);
             Assert.Contains("Which symptoms did you have? | headache,  fatigue", screen);
+            Assert.Contains("2026-12-01", screen);
             Do("back");
             Assert.Contains("How do you feel today?", Do("tap " + T("FlowProcessSplashCreateText")));
         }

@@ -63,6 +63,20 @@ namespace RalveRa.Tests
         }
 
         [Fact]
+        public void AcceptingThePoliciesWhenTheServerIsUnreachableShowsAnError()
+        {
+            Start();
+            SignIn("firsttime@study.example");
+            Do("check " + T("PoliciesPagePolicyAcceptNewText"));
+            Reachable(false);
+            var screen = Do("tap " + T("PoliciesPageContinueButtonText"));
+            Assert.Contains(T("ErrorMessageRetry"), screen);
+            Reachable(true);
+            Do("tap " + T("DialogOk"));
+            Assert.Contains(T("BiometricBiometrisNotNow"), Do("tap " + T("PoliciesPageContinueButtonText")));
+        }
+
+        [Fact]
         public void EnabledBiometricsSignInAtTheNextStart()
         {
             Start();
@@ -105,6 +119,16 @@ namespace RalveRa.Tests
 
             Assert.Contains("dialog: " + T("LoginPMAViewModelAlertHeaderText"), screen);
             Assert.Contains(T("LoginPMAViewModelRemainingAtemptTextBody"), screen);
+        }
+
+        [Fact]
+        public void AnUnreachableServerIsNotTakenForWrongCredentials()
+        {
+            Start();
+            Reachable(false);
+            var screen = SignIn("active@study.example");
+            Assert.Contains(T("ErrorMessageRetry"), screen);
+            Assert.DoesNotContain(T("LoginPMAViewModelRemainingAtemptTextBody"), screen);
         }
 
         [Fact]

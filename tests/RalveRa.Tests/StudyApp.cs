@@ -76,6 +76,14 @@ namespace RalveRa.Tests
 
         protected string Do(string command) => Phone.Do(command);
 
+        // Points the app at a closed port, as when the study API can't be reached, or back at the stand-in.
+        protected void Reachable(bool reachable)
+        {
+            var root = reachable ? Server.Root : "http://127.0.0.1:1/";
+            Xamarin.Essentials.Preferences.Set("ApiRoot", root);
+            ClientSingleton.Instance.BaseUrl = root;
+        }
+
         protected static string T(string key) => AppHelpers.Localized(key);
 
         public void Dispose()

@@ -97,6 +97,35 @@ namespace RalveRa.Tests
         }
 
         [Fact]
+        public void ADraftSaveThatFailsDoesNotStopTheLaterOnes()
+        {
+            Open();
+            Do("item Unwell");
+            Reachable(false);
+            Do("tap Next");
+            Do("wait 1");
+            Reachable(true);
+            Do("item Headache");
+            Do("type 0 (none) 3");
+            Do("tap Next");
+            Do("wait 1");
+            Assert.Equal("3", Answers(301)["1202"].ToString());
+        }
+
+        [Fact]
+        public void ATaskThatCannotBeOpenedStaysOnHome()
+        {
+            Start();
+            Do("type Email " + Email);
+            Do("type Password Passw0rd!");
+            Do("tap Sign in");
+            Reachable(false);
+            Assert.DoesNotContain("Daily symptom diary ===", Do("tap Start diary"));
+            Reachable(true);
+            Assert.Contains("How do you feel today?", Do("tap Start diary"));
+        }
+
+        [Fact]
         public void SubmittingSendsTheAnswersAndCompletesTheTask()
         {
             var screen = ToLastStep();

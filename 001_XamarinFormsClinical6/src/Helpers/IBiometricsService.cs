@@ -15,7 +15,7 @@ namespace Xamarin.Forms.Clinical6.Helpers
 
     public interface IBiometricsService
     {
-        // The kind of sensor sign-in that is already running, None when none is.
+        // The kind of biometric sensor the phone has, None when it has none.
         LocalAuthenticationType CanAuthenticationWith();
 
         // Whether the phone has a sensor with a biometric enrolled.

@@ -107,7 +107,7 @@ namespace Xamarin.Forms.Clinical6.ViewModels
 						break;
 				}
 
-				if (!string.IsNullOrEmpty(result.Question) && result.Question.ContainsHtml())
+				if (!string.IsNullOrEmpty(result?.Question) && result.Question.ContainsHtml())
 				{
 					result.Question = result.Question.StripHtml();
 				}

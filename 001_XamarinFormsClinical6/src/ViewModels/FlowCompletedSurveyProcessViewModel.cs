@@ -144,7 +144,7 @@ namespace Xamarin.Forms.Clinical6.ViewModels
 				{
 					var result = Inputs[1].Value.Replace("[", "").Replace("]", "").Replace("\"", "").Replace("\n", string.Empty).Trim();
 
-					if (DateTime.TryParse(result, out DateTime dateValue))
+					if (Step.Inputs[1].Style == Clinical6SDK.Models.FlowInputStyle.Time && DateTime.TryParse(result, out DateTime dateValue))
 					{
 						return dateValue.ToString("h:mm tt");
 					}
@@ -207,7 +207,7 @@ namespace Xamarin.Forms.Clinical6.ViewModels
 				{
 					var result = Inputs[2].Value.Replace("[", "").Replace("]", "").Replace("\"", "").Replace("\n", string.Empty).Trim();
 
-					if (DateTime.TryParse(result, out DateTime dateValue))
+					if (Step.Inputs[2].Style == Clinical6SDK.Models.FlowInputStyle.Time && DateTime.TryParse(result, out DateTime dateValue))
 					{
 						return dateValue.ToString("h:mm tt");
 					}

@@ -155,6 +155,7 @@ namespace Xamarin.Forms.Clinical6.ViewModels
             catch (Exception e)
             {
                 var exception = e;
+                await Application.Current.MainPage.DisplayAlert(AppHelpers.Localized("ErrorMessageFriendly"), AppHelpers.Localized("ErrorMessageRetry"), AppHelpers.Localized("DialogOk"));
             }
         }
 
@@ -165,9 +166,9 @@ namespace Xamarin.Forms.Clinical6.ViewModels
             int? userId = await _cacheService.GetUserId();
 
             var json = @"{
-                    'data' : {
-                                'type' : 'mobile_users',
-                                'attributes' :  {'terms_of_use_accepted':true,'privacy_policy_accepted':true,'anti_spam_accepted':true}
+                    ""data"" : {
+                                ""type"" : ""mobile_users"",
+                                ""attributes"" :  {""terms_of_use_accepted"":true,""privacy_policy_accepted"":true,""anti_spam_accepted"":true}
                     }
                 }";
             return await service.Update<User>(json, new Clinical6SDK.Services.Requests.Options()

@@ -56,6 +56,7 @@ namespace Xamarin.Forms.Clinical6.ViewModels
                 if (value == _verificationCoderror) return;
                 _verificationCoderror = value;
                 OnPropertyChanged(nameof(VerificationCoderror));
+                OnPropertyChanged(nameof(VerificationCodeMatBorderColor));
             }
         }
 
@@ -134,7 +135,11 @@ namespace Xamarin.Forms.Clinical6.ViewModels
                 NetworkAccess accessType = Connectivity.NetworkAccess;
                 if (accessType == NetworkAccess.Internet || accessType == NetworkAccess.ConstrainedInternet)
                 {
-                    await Navigation.StartLogin<AppInitViewModel>();
+                    VerificationCoderror = true;
+                }
+                else
+                {
+                    await Application.Current.MainPage.DisplayAlert(AppHelpers.Localized("NoInternetErrorTitle"), AppHelpers.Localized("NoInternetErrorMessage"), AppHelpers.Localized("DialogOk"));
                 }
             }
         }

@@ -184,6 +184,7 @@ namespace RalveRa.ViewModels
             catch (Exception e)
             {
                 Console.WriteLine(e);
+                _savingFlow = false;
             }
         }
 
@@ -314,7 +315,14 @@ namespace RalveRa.ViewModels
 
         async void ExecuteContinueFlowCommand(object obj)
         {
-            await GoForward(obj.ToString());
+            try
+            {
+                await GoForward(obj?.ToString());
+            }
+            catch (Exception e)
+            {
+                await HandleError(e);
+            }
         }
         #endregion
 
@@ -416,6 +424,7 @@ namespace RalveRa.ViewModels
                                     {
                                         input.Value = item.Value?.ToString();
                                         input.IsFilled = true;
+                                        lastStep = step;
 
                                         if (input.Code == "DD04.1" || input.Code == "DD05.1")
                                         {

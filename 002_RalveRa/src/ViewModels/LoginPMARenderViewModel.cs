@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Clinical6SDK.Common.Exceptions;
 using Clinical6SDK.Models;
 using Clinical6SDK.Services;
 using JsonApiSerializer.JsonApi;
@@ -60,9 +61,9 @@ namespace RalveRa.ViewModels
                         return response.Data.Value;
                     }
                 }
-                catch { }
+                catch (Clinical6ServerException e) when (e.StatusCode < 500) { }
             }
-            catch (Exception) { }
+            catch (Clinical6ServerException e) when (e.StatusCode < 500) { }
             return "invalid";
         }
 
@@ -149,6 +150,7 @@ namespace RalveRa.ViewModels
             catch (Exception ex)
             {
                 Console.WriteLine($"TryLogin Exception: {ex}");
+                await _dialogService.ShowAlert(AppHelpers.Localized("ErrorMessageFriendly"), AppHelpers.Localized("ErrorMessageRetry"));
             }            
         }
     }

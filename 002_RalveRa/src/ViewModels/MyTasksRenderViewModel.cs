@@ -462,9 +462,9 @@ namespace RalveRa.ViewModels
                         }
                     }
 
-                    if (Flows != null)
+                    if (Flows != null && newFlows != null)
                     {
-                        if (newFlows.Count != Flows.Count)
+                        if (!newFlows.Select(f => f.Task.Id).SequenceEqual(Flows.Select(f => f.Task.Id)))
                         {
                             Flows?.Clear();
                             Flows = newFlows;
@@ -505,7 +505,7 @@ namespace RalveRa.ViewModels
                 }
                 else
                 {
-                    return HasFlows || IsLoading;
+                    return !HasFlows || IsLoading;
                 }
             }
         }
@@ -676,7 +676,8 @@ namespace RalveRa.ViewModels
             }
             finally
             {
-                await Navigation.Push<FlowProcessFillViewModel, FlowProcessInitValues>(initValues);
+                if (initValues != null)
+                    await Navigation.Push<FlowProcessFillViewModel, FlowProcessInitValues>(initValues);
                 IsLoading = false;
             }
         }
@@ -697,7 +698,7 @@ namespace RalveRa.ViewModels
         {
             try
             {
-                IsLoadingProfile = false;
+                IsLoadingProfile = true;
 
                 
                 try
@@ -710,7 +711,7 @@ namespace RalveRa.ViewModels
 
                     if (profile.ScreenedAt != null)
                     {
-                        subscriptorDate =  Clinical6Instance.User.Profile.ScreenedAt;
+                        subscriptorDate =  profile.ScreenedAt;
                     }
 
                     if (subscriptorDate != null)
@@ -918,7 +919,14 @@ namespace RalveRa.ViewModels
                 {
                     var user = new User();
                     user.Id = profile.Id;
-                    TimeZoneInfo tzi = TimeZoneInfo.FindSystemTimeZoneById(DependencyService.Get<ITimeZoneManager>().GetTimeZoneId());
+                    TimeZoneInfo tzi = null;
+                    try
+                    {
+                        tzi = TimeZoneInfo.FindSystemTimeZoneById(DependencyService.Get<ITimeZoneManager>().GetTimeZoneId());
+                    }
+                    catch (TimeZoneNotFoundException)
+                    {
+                    }
                     if (tzi == null)
                     {
                         tzi = TimeZoneInfo.GetSystemTimeZones().Where(c => c.BaseUtcOffset == TimeZoneInfo.Local.BaseUtcOffset && c.StandardName == TimeZoneInfo.Local.StandardName && c.DaylightName == TimeZoneInfo.Local.DaylightName).FirstOrDefault();
@@ -954,7 +962,7 @@ namespace RalveRa.ViewModels
                 var currentSite = await Clinical6Instance.Get(new Site { Id = parseSiteId });
                 var contacts = await Clinical6Instance.GetChildren<List<SiteContact>>(currentSite, new SiteContact().Type);
 
-                Phone = contacts.Where(c => c.IsPrimaryContact == true).FirstOrDefault().Phone;
+                Phone = contacts.Where(c => c.IsPrimaryContact == true).FirstOrDefault()?.Phone;
                 SiteName = currentSite.Name;
                 SiteAddress = currentSite.Location.Address;
 
@@ -982,10 +990,10 @@ namespace RalveRa.ViewModels
                     SiteZipCode = $"{SiteZipCode}, {currentSite.Location.PostalCode}";
                 }
 
-                SiteEmail = contacts.Where(c => c.IsPrimaryContact == true).FirstOrDefault().Email;
+                SiteEmail = contacts.Where(c => c.IsPrimaryContact == true).FirstOrDefault()?.Email;
 
-                SitePiName = contacts.Where(c => c.IsPrimaryContact == true).FirstOrDefault().FirstName;
-                SitePiName = $"{SitePiName}, {contacts.Where(c => c.IsPrimaryContact == true).FirstOrDefault().LastName}";
+                SitePiName = contacts.Where(c => c.IsPrimaryContact == true).FirstOrDefault()?.FirstName;
+                SitePiName = $"{SitePiName}, {contacts.Where(c => c.IsPrimaryContact == true).FirstOrDefault()?.LastName}";
 
             }
             catch (Exception ex)

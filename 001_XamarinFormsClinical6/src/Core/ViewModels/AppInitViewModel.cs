@@ -94,6 +94,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 
         async Task InitViewModel()
         {
+            Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
             Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
            
             if (_deviceInfoService.IsFirstLaunchForBuild)
@@ -116,6 +117,10 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
                 if (!await _userService.HasAccessToken())
                 {
                     await _userService.GetAccessToken();
+                }
+                if (await _userService.HasAccessToken())
+                {
+                    return true;
                 }
                 InitAction.ErrorMessage = AppHelpers.Localized("AppInitViewModelGenerateTokenError");
                 return false;
@@ -492,6 +497,8 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 
                     switch (canType)
                     {
+                        case Xamarin.Forms.Clinical6.Helpers.LocalAuthenticationType.Fingerprint:
+                        case Xamarin.Forms.Clinical6.Helpers.LocalAuthenticationType.Face:
                         case Xamarin.Forms.Clinical6.Helpers.LocalAuthenticationType.None:
                             if (!string.IsNullOrEmpty(emailAddress))
                             {
@@ -659,7 +666,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 
         static string GetQueryFromFragment(string fragment)
         {
-            return string.IsNullOrEmpty(fragment) ? null : fragment.Substring(fragment.IndexOf('?') + 1);
+            return string.IsNullOrEmpty(fragment) ? null : fragment.Substring(fragment.IndexOf('?') + 1).TrimStart('#');
         }
 
         async Task MigratePinSetting()

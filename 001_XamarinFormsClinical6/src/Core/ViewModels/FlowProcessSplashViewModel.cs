@@ -127,7 +127,6 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
             if (model.FlowSummary == null)
             {
                 model.CompletedFlowId = crf.PreviousAnswerId;
-                _flowSummary.Id = crf.PreviousAnswerId;
                 model.FlowSummary = _flowSummary;
             }
 

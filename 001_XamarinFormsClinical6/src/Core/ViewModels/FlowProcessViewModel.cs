@@ -74,9 +74,12 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 				OnPropertyChanged ("Progress");
 				OnPropertyChanged("DisplayContinue");
 				OnPropertyChanged ("CurrentStep");
-				CurrentStep.RefreshActions ();
-				CurrentStep.IsValidatedAction -= CallbackAction;
-				CurrentStep.IsValidatedAction += CallbackAction;
+				if (CurrentStep != null)
+				{
+					CurrentStep.RefreshActions ();
+					CurrentStep.IsValidatedAction -= CallbackAction;
+					CurrentStep.IsValidatedAction += CallbackAction;
+				}
 
 
 				OnPropertyChanged ("IsFootertAvailable");
@@ -171,7 +174,14 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 
 		async void ExecuteContinueFlowCommand(object obj)
 		{
-			await GoForward(obj.ToString());
+			try
+			{
+				await GoForward(obj?.ToString());
+			}
+			catch (Exception e)
+			{
+				await HandleError(e);
+			}
 		}
 
 		public virtual string ForwardButtonName {
@@ -628,7 +638,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 				InitParam?.CallBackOnFlowSubmited?.Invoke(Flow);
 				await Navigation.Pop ();
 			} else {
-				await PromptToQuitFlow (result.Error?.Errors[0]?.Title);
+				await PromptToQuitFlow (result.Error?.Errors.FirstOrDefault()?.Title);
 			}
 		}
 
@@ -680,6 +690,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 			catch (Exception ex)
 			{
 				System.Console.WriteLine(ex);
+				_savingFlow = false;
 			}
 		}
 

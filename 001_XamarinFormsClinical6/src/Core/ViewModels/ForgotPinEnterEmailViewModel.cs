@@ -82,6 +82,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
             
             if (string.IsNullOrEmpty(EmailAddress))
             {
+                CanSend = false;
                 return false;
             }
 

@@ -123,22 +123,30 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 
         private async Task CheckConsentGrants()
         {
-            CanShowProgressIndicator = true;
-
-            var strategies = await GetAvailableStrategies();
-            if (strategies.Any())
+            try
             {
-                await Task.Delay(TimeSpan.FromSeconds(2));
-                strategies = await GetAvailableStrategies();
-            }
+                CanShowProgressIndicator = true;
 
-            CanShowProgressIndicator = false;
-            if (strategies.Any())
+                var strategies = await GetAvailableStrategies();
+                if (strategies.Any())
+                {
+                    await Task.Delay(TimeSpan.FromSeconds(2));
+                    strategies = await GetAvailableStrategies();
+                }
+
+                CanShowProgressIndicator = false;
+                if (strategies.Any())
+                {
+                    return;
+                }
+
+                await this.Navigation.Push<RemoteConsentCompletedViewModel>();
+            }
+            catch (Exception)
             {
-                return;
+                CanShowProgressIndicator = false;
+                await Application.Current.MainPage.DisplayAlert(AppHelpers.Localized("ErrorMessageFriendly"), AppHelpers.Localized("ErrorMessageRetry"), AppHelpers.Localized("DialogOk"));
             }
-
-            await this.Navigation.Push<RemoteConsentCompletedViewModel>();
         }
 
         private async Task<IEnumerable<Clinical6SDK.Models.ConsentAvailableStrategyModel>> GetAvailableStrategies()

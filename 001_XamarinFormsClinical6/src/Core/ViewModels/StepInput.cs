@@ -264,7 +264,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
             {
                 if (HasMultipleValues)
                 {
-                    SelectedChoice = Choices?.FirstOrDefault();
+                    SelectedChoice = Choices?.FirstOrDefault(c => value?.Split(',').Contains(c.Id.ToString()) == true);
                     base.Value = value;
                 }
                 else
@@ -438,7 +438,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
                 double.TryParse(NumberText, out double userValue);
                 if (!String.IsNullOrEmpty(Max))
                 {
-                    int.TryParse(Max, out int max);
+                    double.TryParse(Max, out double max);
                     if (userValue > max)
                     {
                         Isvalidated = false;
@@ -448,7 +448,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 
                 if (!String.IsNullOrEmpty(Min))
                 {
-                    int.TryParse(Min, out int min);
+                    double.TryParse(Min, out double min);
                     if (userValue < min)
                     {
                         Isvalidated = false;
@@ -467,8 +467,8 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
                     }
                     else
                     {
-                        Isvalidated = true;
-                        return true;
+                        Isvalidated = CompleteInputPattern.IsMatch(NumberText);
+                        return Isvalidated;
                     }
                 }
 

@@ -19,9 +19,9 @@ namespace Xamarin.Forms.Clinical6.UI.Controls;
 public partial class FlowFieldCheckboxAgree : ContentView
 {
 	public static readonly BindableProperty LabelProperty =
-		BindableProperty.Create("Label", typeof(string), typeof(FlowFieldCheckbox), defaultValue: null, BindingMode.OneWay);
+		BindableProperty.Create("Label", typeof(string), typeof(FlowFieldCheckboxAgree), defaultValue: null, BindingMode.OneWay);
 	public static readonly BindableProperty BodyProperty =
-		BindableProperty.Create("Body", typeof(string), typeof(FlowFieldCheckbox), defaultValue: null, BindingMode.OneWay);
+		BindableProperty.Create("Body", typeof(string), typeof(FlowFieldCheckboxAgree), defaultValue: null, BindingMode.OneWay);
 
 
 	/// <summary>
@@ -30,10 +30,10 @@ public partial class FlowFieldCheckboxAgree : ContentView
 	/// </summary>
 	private static readonly Style _defaultLableStyle = (Style)AppHelpers.GetResource("flowFieldLabelAgree");
 
-	public static readonly BindableProperty LabelStyleProperty = BindableProperty.Create("LabelStyle", typeof(Style), typeof(FlowFieldCheckbox), _defaultLableStyle);
+	public static readonly BindableProperty LabelStyleProperty = BindableProperty.Create("LabelStyle", typeof(Style), typeof(FlowFieldCheckboxAgree), _defaultLableStyle);
 
 	public static readonly BindableProperty IsCheckedProperty =
-		BindableProperty.Create("IsChecked", typeof(bool), typeof(FlowFieldCheckbox), false, BindingMode.TwoWay);
+		BindableProperty.Create("IsChecked", typeof(bool), typeof(FlowFieldCheckboxAgree), false, BindingMode.TwoWay);
 
 	public string Body
 	{

@@ -101,7 +101,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                 var _mainPage = Application.Current.MainPage as NavigationPage;
                 
                 //check if it is subject dischargeprofilepage
-                if (_mainPage.CurrentPage is ContentPage && _mainPage.CurrentPage.Title.Equals(AppHelpers.Localized("UserDeathInformatioTitle")))
+                if (_mainPage.CurrentPage is ContentPage && _mainPage.CurrentPage.Title?.Equals(AppHelpers.Localized("UserDeathInformatioTitle")) == true)
                 {
                     MaxDate = DateTime.Today;
                 }

@@ -13,13 +13,13 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
         public static readonly BindableProperty LabelProperty =
             BindableProperty.Create("Label", typeof(string), typeof(FlowFieldGroup), null, BindingMode.OneWay);
         public static readonly BindableProperty HtmlBodyTextProperty =
-            BindableProperty.Create("Label", typeof(string), typeof(FlowFieldGroup), null, BindingMode.OneWay);
+            BindableProperty.Create(nameof(HtmlBodyText), typeof(string), typeof(FlowFieldGroup), null, BindingMode.OneWay);
         public static readonly BindableProperty SubLabelProperty =
-            BindableProperty.Create("Label", typeof(string), typeof(FlowFieldGroup), null, BindingMode.OneWay);
+            BindableProperty.Create("SubLabel", typeof(string), typeof(FlowFieldGroup), null, BindingMode.OneWay);
         public static readonly BindableProperty HasHtmlLabelProperty =
-            BindableProperty.Create("Label", typeof(bool), typeof(FlowFieldGroup), null, BindingMode.OneWay);
+            BindableProperty.Create(nameof(HasHtmlLabel), typeof(bool), typeof(FlowFieldGroup), null, BindingMode.OneWay);
         public static readonly BindableProperty HasHtmlSubLabelProperty =
-            BindableProperty.Create("Label", typeof(bool), typeof(FlowFieldGroup), null, BindingMode.OneWay);
+            BindableProperty.Create(nameof(HasHtmlSubLabel), typeof(bool), typeof(FlowFieldGroup), null, BindingMode.OneWay);
         public static readonly BindableProperty RequiredProperty =
             BindableProperty.Create("Required", typeof(bool), typeof(FlowFieldGroup), false, BindingMode.OneWay);
 

@@ -29,7 +29,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
         private static readonly Style _subDefaultLableStyle =
             AppHelpers.GetResource<Style>("flowFieldSubLabel");
         public static readonly BindableProperty SubLabelStyleProperty =
-            BindableProperty.Create("LabelStyle", typeof(Style), typeof(FlowFieldGroup), _subDefaultLableStyle);
+            BindableProperty.Create(nameof(SubLabelStyle), typeof(Style), typeof(FlowFieldPicker), _subDefaultLableStyle);
         public static readonly BindableProperty SelectedItemProperty =
             BindableProperty.Create(nameof(SelectedItem), typeof(Object), typeof(FlowFieldPicker), null, BindingMode.TwoWay);
 
@@ -153,6 +153,11 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                                 {
                                     // One of the selected radioButton is not Uknown, we have to cancel the last selection
                                     aChoice.Selected = false;
+                                    code = string.Join(",", (ItemsSource as System.Collections.Generic.List<FlowInputChoice>).Where(c => c.Selected && c.Id != aChoice.Id).Select(c => c.Id));
+                                    (BindingContext as ChoiceStepInput).Value = code;
+                                    SetValue(SelectedItemProperty, code);
+                                    _input.Value = code;
+                                    _input.Validate();
                                     return;
                                 }
                             }

@@ -73,9 +73,9 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                     }
                     var e = (BindingContext as ChoiceStepInput);
                     if (e != null) {
-                        e.Value = selectedItem.Id.ToString();
+                        e.Value = selectedItem?.Id.ToString();
                     }
-                    Input.Value = selectedItem.Id.ToString();
+                    Input.Value = selectedItem?.Id.ToString();
                 }
                 else
                 {
@@ -140,7 +140,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                     
                     view.Children.Add(tickMark);
 
-                    tickMark.TranslateTo(i * ((slider.Width - 32) / slider.Maximum), 0,100,null);
+                    tickMark.TranslateTo((i - slider.Minimum) * ((slider.Width - 32) / (slider.Maximum - slider.Minimum)), 0,100,null);
                 }
 
                 if (hasLabelTick)
@@ -158,7 +158,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                     
                     viewLabels.Children.Add(labelTick);
 
-                    labelTick.TranslateTo(i * ((slider.Width - 32) / slider.Maximum), 0,100,null);
+                    labelTick.TranslateTo((i - slider.Minimum) * ((slider.Width - 32) / (slider.Maximum - slider.Minimum)), 0,100,null);
 
                 }
 

@@ -42,9 +42,9 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                     }
                     if ((BindingContext as ChoiceStepInput) != null)
                     {
-                        (BindingContext as ChoiceStepInput).Value = choice.Id.ToString();
+                        (BindingContext as ChoiceStepInput).Value = choice?.Id.ToString();
                     }
-                    Input.Value = choice.Id.ToString();
+                    Input.Value = choice?.Id.ToString();
                     
                 }
                 else
@@ -120,7 +120,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                 {
                     var tickWidth = 2;
                     var tickHeight = bigTick ? 40 : 20;
-                    var translateToX = i * (x_stpHoriz.Width / x_stpHoriz.Maximum);
+                    var translateToX = (i - x_stpHoriz.Minimum) * (x_stpHoriz.Width / (x_stpHoriz.Maximum - x_stpHoriz.Minimum));
 
                     if (isRangeWithoutNumbers)
                     {
@@ -159,7 +159,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                     txt.HorizontalTextAlignment = TextAlignment.Center;
                     txt.HorizontalOptions = LayoutOptions.Start;
                     tickLabels.Children.Add(txt);
-                    txt.TranslateTo(i * (x_stpHoriz.Width / x_stpHoriz.Maximum), 0, 100);
+                    txt.TranslateTo((i - x_stpHoriz.Minimum) * (x_stpHoriz.Width / (x_stpHoriz.Maximum - x_stpHoriz.Minimum)), 0, 100);
                 }
             }
         }

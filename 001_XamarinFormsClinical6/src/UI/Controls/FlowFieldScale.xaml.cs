@@ -204,7 +204,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                 //first thing to add min
                 items.Add(string.Format("{0:F1}", value).Replace(separator + "0", ""));
 
-                value += 0.1F;
+                value = (float)Math.Round(value + 0.1F, 1);
 
             } while (value <= maxvalueC);
 

@@ -70,7 +70,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
             {
                 var index = this.Text?.IndexOf("tel:");
                 var indexof = this.Text?.Substring((Convert.ToInt32(index))).IndexOf("\"");
-                var cleaned = this.Text.Substring(Convert.ToInt32(index), Convert.ToInt32(indexof));
+                var cleaned = indexof < 0 ? this.Text.Substring(Convert.ToInt32(index)) : this.Text.Substring(Convert.ToInt32(index), Convert.ToInt32(indexof));
                 var uri = new Uri(string.Format("{0}", cleaned));
                 if (await Xamarin.Essentials.Launcher.CanOpenAsync(uri))
                 {

@@ -30,7 +30,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
 
             if (input != null)
             {
-                if (input.ValidationDetails?.MaxInput > 0 && !string.IsNullOrEmpty((input as NumericStepInput).NumberText))
+                if (input.ValidationDetails?.MaxInput > 0 && !string.IsNullOrEmpty((input as NumericStepInput)?.NumberText))
                 {
                     double doublevalue = 0;
                     double.TryParse((input as NumericStepInput).NumberText, out doublevalue);
@@ -161,9 +161,10 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                         }
 
                     }
-                    
-
-                    _input.Validate();
+                    else
+                    {
+                        _input.Validate();
+                    }
                 }
                 else
                 {

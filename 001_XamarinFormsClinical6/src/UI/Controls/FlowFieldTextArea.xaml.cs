@@ -43,7 +43,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
 				SetValue(TextProperty, value);
 				// Validate runs after SetValue so it sees the new text; bindings write
 				// TextProperty directly and do not pass through this setter.
-				this.Input.Validate();
+				this.Input?.Validate();
 			}
 		}
 

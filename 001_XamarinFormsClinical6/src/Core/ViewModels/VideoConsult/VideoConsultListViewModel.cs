@@ -211,6 +211,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels.VideoConsult
                 else
                 {
                     List = new ObservableCollection<VideoConsultListCellViewModel>(newData);
+                    NoDataAvialble = false;
                 }
             }
             else

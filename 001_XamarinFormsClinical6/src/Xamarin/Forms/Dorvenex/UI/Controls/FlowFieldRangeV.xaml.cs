@@ -43,7 +43,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
          BindableProperty.Create(nameof(ScaleMargin), typeof(Thickness), typeof(FlowFieldRangeV), defaultBindingMode: BindingMode.OneWay);
 
         public new static readonly BindableProperty MarginLabelProperty =
-    BindableProperty.Create("MaxLabel", typeof(Thickness), typeof(FlowFieldRangeV), defaultBindingMode: BindingMode.OneWay);
+    BindableProperty.Create(nameof(MarginLabel), typeof(Thickness), typeof(FlowFieldRangeV), defaultBindingMode: BindingMode.OneWay);
         public static readonly BindableProperty MarginSkiaSliderProperty =
     BindableProperty.Create(nameof(MarginSkiaSlider), typeof(Thickness), typeof(FlowFieldRangeV), defaultBindingMode: BindingMode.OneWay);
 
@@ -86,8 +86,8 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                         choice = (BindingContext as ChoiceStepInput)?.Choices?.FirstOrDefault();
                     }
 
-                    if (BindingContext is ChoiceStepInput fillInput) fillInput.Value = choice.Id.ToString();
-                    Input.Value = choice.Id.ToString();
+                    if (BindingContext is ChoiceStepInput fillInput) fillInput.Value = choice?.Id.ToString();
+                    Input.Value = choice?.Id.ToString();
                 }
                 else if (Device.RuntimePlatform == Device.iOS)
                 {
@@ -308,7 +308,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                 AddTickMarksForSliderSkiaDraw(canvas, _skCanvasCenter, scale);
             }
 
-            canvas.DrawText(Input.MaxLabel, _skCanvasMaxTextCenter, SliderSelectedPaintGray);
+            canvas.DrawText(MaxLabel, _skCanvasMaxTextCenter, SliderSelectedPaintGray);
 
             float line1Offset = _density <= 1 ? 130 : 0;
             float line2Offset = _density <= 1 ? 170 : 80;
@@ -324,7 +324,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
             string sliderText = sliderValue.ToString();
             canvas.DrawText(sliderText, _skOutputBoxCenterText, SliderSelectedPaintBlackBig);
 
-            canvas.DrawText(Input.MinLabel, _skCanvasMinTextCenter, SliderSelectedPaintGray);
+            canvas.DrawText(MinLabel, _skCanvasMinTextCenter, SliderSelectedPaintGray);
         }
         #endregion
         public void AddTickMarksForSliderSkiaDraw(SKCanvas canvas, SKPoint center, SKPoint scale)
@@ -418,13 +418,14 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                     BoxView tickLine;
                     int tickWidth = 12;
                     int tickHeight = 1;
+                    var tickColor = TickColor;
 
                     if (iValue == 0 || iValue == 10 || iValue == 20 || iValue == 30 || iValue == 40 || iValue == 50 || iValue == 60 || iValue == 70 || iValue == 80 || iValue == 90 || iValue == 100)
                     {
                         tickHeight = 2;
                         tickWidth += 10;
                         isLabelTick = true;
-                        TickColor = Color.FromHex("#979797");
+                        tickColor = Color.FromHex("#979797");
                     }
 
                     tickLine = new BoxView
@@ -432,7 +433,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                         HeightRequest = tickHeight,
                         WidthRequest = tickWidth,
                         Margin = new Thickness(0),
-                        Color = TickColor,
+                        Color = tickColor,
                         VerticalOptions = LayoutOptions.Start,
                         HorizontalOptions = LayoutOptions.Center,
                     };
