@@ -1,40 +1,21 @@
 /*
- * Shows appointments without a navigation bar. Back first toggles the dashboard side menu when
- * this page is the only one above the root, and then always pops through the view model's
- * navigation.
+ * Hosts the dashboard's side menu and detail area. Swipe gestures are switched off on every
+ * appearance, so other pages open and close the menu through IsPresented.
  */
-using System;
-using Xamarin.Forms.Clinical6.UI;
-using Xamarin.Forms.Clinical6.UI.Controls;
-using Xamarin.Forms.Clinical6.UI.Views;
-using Xamarin.Forms.Clinical6.Core.ViewModels;
-
 namespace Xamarin.Forms.Clinical6.Views
 {
-    public partial class AppointmentsPage: BaseContentPage<AppointmentsViewModel>
+    public partial class DashboardMasterPage : MasterDetailPage
     {
-        public AppointmentsPage()
+        public DashboardMasterPage()
         {
             this.InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);
-
-            // Both hardware and custom back presses run HandleTapped.
-            CustomBackButtonAction = () => HandleTapped(this, null);
         }
 
-
-        private void HandleTapped(object sender, EventArgs e)
+        protected override void OnAppearing()
         {
-            // Only a stack of exactly root plus this page toggles the menu; deeper stacks just
-            // pop.
-            if (this.Navigation?.NavigationStack?.Count == 2)
-            {
-                if (MainService.HomePage.Value is DashboardMasterPage masterDetailPage)
-                    masterDetailPage.IsPresented = !masterDetailPage.IsPresented;
-            }
-
-            this.ViewModel.Navigation.Pop();
+            base.OnAppearing();
+            this.IsGestureEnabled = false;
         }
-
     }
 }
