@@ -9,7 +9,7 @@ using Xamarin.Forms.Clinical6.ViewModels;
 
 namespace Xamarin.Forms.Clinical6.Login
 {
-	public partial class WithdrawnAccountPage : BaseContentPage<Xamarin.Forms.Clinical6.Core.ViewModels.WithdrawnAccountViewModel>
+	public partial class WithdrawnAccountPage : BaseContentPage<WithdrawnAccountViewModel>
 	{
 		public WithdrawnAccountPage()
 		{

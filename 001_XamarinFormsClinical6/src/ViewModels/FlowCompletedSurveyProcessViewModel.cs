@@ -56,8 +56,7 @@ namespace Xamarin.Forms.Clinical6.ViewModels
 			FlowSteps = completedFlow.Where(s => s.HasInputs).ToList();
 			foreach (var step in FlowSteps)
 			{
-				var item = new CompletedFlowStepCustom(step.Step, step.Values, titleIndex);
-				completedFlowStepCustom.Add(item);
+				completedFlowStepCustom.Add(new CompletedFlowStepCustom(step.Step, step.Values, titleIndex));
 				titleIndex++;
 			}
 			FlowStepsCompleted = completedFlowStepCustom;

@@ -38,8 +38,7 @@ namespace Xamarin.Forms.Clinical6.ViewModels
 				_items = new List<PreviousListItem>();
 				foreach (var i in crfHistory)
 				{
-					PreviousListItem previousItem = new PreviousListItem(i);
-					_items.Add(previousItem);
+					_items.Add(new PreviousListItem(i));
 				}
 				historyLoaded = true;
 

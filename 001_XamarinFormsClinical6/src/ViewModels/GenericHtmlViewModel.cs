@@ -80,9 +80,7 @@ namespace Xamarin.Forms.Clinical6.ViewModels
 		{
 			get
 			{
-				var style = $@"<meta name=""viewport"" content=""initial-scale=1.0"" /><!DOCTYPE html><html><head><link href='https://fonts.googleapis.com/css?family=Roboto:400,100,300,100italic,300italic,400italic,500italic,500,700,700italic,900,900italic' rel='stylesheet' type='text/css'></head> <style type=""text/css""> @font-face {{ font-family: 'Roboto2'; src: url('{"Fonts/Roboto-Regular.ttf"}'); }} @font-face {{ font-family: 'Roboto3'; src: url('{"Roboto-Regular.ttf"}'); }} .wrapper {{ font-family: 'Roboto', 'Roboto2', 'Roboto3'; font-size: {"16"}px; color: {"#000000"}; }} div {{ font-family: 'Roboto', 'Roboto2', 'Roboto3'; font-size: {"16"}px; color: {"#000000"}; }} </style> <body><div class='wrapper'>{Content}</div></body></html>";
-
-				return style;
+				return $@"<meta name=""viewport"" content=""initial-scale=1.0"" /><!DOCTYPE html><html><head><link href='https://fonts.googleapis.com/css?family=Roboto:400,100,300,100italic,300italic,400italic,500italic,500,700,700italic,900,900italic' rel='stylesheet' type='text/css'></head> <style type=""text/css""> @font-face {{ font-family: 'Roboto2'; src: url('{"Fonts/Roboto-Regular.ttf"}'); }} @font-face {{ font-family: 'Roboto3'; src: url('{"Roboto-Regular.ttf"}'); }} .wrapper {{ font-family: 'Roboto', 'Roboto2', 'Roboto3'; font-size: {"16"}px; color: {"#000000"}; }} div {{ font-family: 'Roboto', 'Roboto2', 'Roboto3'; font-size: {"16"}px; color: {"#000000"}; }} </style> <body><div class='wrapper'>{Content}</div></body></html>";
 			}
 		}
 

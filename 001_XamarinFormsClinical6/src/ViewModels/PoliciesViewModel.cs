@@ -152,9 +152,8 @@ namespace Xamarin.Forms.Clinical6.ViewModels
                     await Navigation.StartMainApp(MainService.HomePage.Value);
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var exception = e;
                 await Application.Current.MainPage.DisplayAlert(AppHelpers.Localized("ErrorMessageFriendly"), AppHelpers.Localized("ErrorMessageRetry"), AppHelpers.Localized("DialogOk"));
             }
         }

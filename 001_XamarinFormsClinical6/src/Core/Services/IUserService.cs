@@ -32,7 +32,7 @@ namespace Xamarin.Forms.Clinical6.Core.Services
 
         Task<Tuple<bool, string, string>> CreatePasswordWithErrorResponse(string password);
 
-        // Signs in; Item2 is the server's error text when it refuses.
+        // Signs in; Item2 is the server's error code when it refuses.
         Task<Tuple<bool, string>> ValidateEmailAndPinWitErrorResponse(string email, string pin);
 
         Task GetSites();

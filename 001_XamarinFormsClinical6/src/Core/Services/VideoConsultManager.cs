@@ -15,7 +15,7 @@ namespace Xamarin.Forms.Clinical6.Core.Services
                 for (int i = 1; i < 10; i++)
                 {
                     var item = new VideoConsult();
-                    item.Id = int.Parse($"{i}");
+                    item.Id = i;
                     item.Selected = true;
                     item.Api = new Opentok
                     {

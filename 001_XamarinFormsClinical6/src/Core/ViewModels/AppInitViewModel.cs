@@ -140,18 +140,15 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 
                 JsonApiHttpService jsonApiService = new JsonApiHttpService();
                 jsonApiService.BaseUrl = EnvironmentConfig.ApiRoot;
-                var sevice = jsonApiService;
                 string token = await new CacheService().GetAuthToken();
-                sevice.AuthToken = token;
-                sevice = null;
+                jsonApiService.AuthToken = token;
                 jsonApiService = null;
                 Options options = new Options
                 {
                     Url = $"/v3/public_settings"
                 };
 
-                var publicSettingsResponse = await clinical6Service.Get<List<AppSettings>>(options);
-                var settingsDto = publicSettingsResponse;
+                var settingsDto = await clinical6Service.Get<List<AppSettings>>(options);
                 if (settingsDto?.Count > 0)
                 {
                     await _cacheService.SaveStudySettings(settingsDto);
@@ -492,7 +489,6 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
                 {
                     Xamarin.Forms.Clinical6.Helpers.LocalAuthenticationType canType = MainService.BiometricsServiceInstance.CanAuthenticationWith();
                     bool isSetup = await MainService.BiometricsServiceInstance.CanAuthenticate();
-                    bool isSetupFlag = isSetup;
                     string emailAddress = await _userService.GetRegisteredEmail();
 
                     switch (canType)
@@ -502,7 +498,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
                         case Xamarin.Forms.Clinical6.Helpers.LocalAuthenticationType.None:
                             if (!string.IsNullOrEmpty(emailAddress))
                             {
-                                if (isSetupFlag && !_ignoreBiometrics)
+                                if (isSetup && !_ignoreBiometrics)
                                 {
                                     MainService.BiometricsServiceInstance.AuthenticateUser(OnAuthComplete);
                                 }

@@ -44,9 +44,9 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
                 }
 
                 var webFont = "'Roboto-Regular', 'Roboto', sans-serif";
-                var style2 = $"word-wrap: break-word;font-size: 15px; color: {appThemeColor}; font-family: {webFont} !important";
+                var spanStyle = $"word-wrap: break-word;font-size: 15px; color: {appThemeColor}; font-family: {webFont} !important";
 
-                return $"<span style=\"{style2}\">{Body}</span>";
+                return $"<span style=\"{spanStyle}\">{Body}</span>";
             }
         }
 

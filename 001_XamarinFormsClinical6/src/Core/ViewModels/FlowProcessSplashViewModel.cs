@@ -100,15 +100,15 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
             var matchingResultCount = answers.Count();
             if (matchingResultCount == 1)
             {
-                var riskScoreResult = answers.First();
-                yield return new PreviousListItem(riskScoreResult, FlowTitle);
+                var answer = answers.First();
+                yield return new PreviousListItem(answer, FlowTitle);
             }
             else
             {
                 var counter = matchingResultCount;
-                foreach (var riskScoreResult in answers.OrderByDescending(a => a.SubmittedAt))
+                foreach (var answer in answers.OrderByDescending(a => a.SubmittedAt))
                 {
-                    yield return new PreviousListItem(riskScoreResult, FlowTitle, counter);
+                    yield return new PreviousListItem(answer, FlowTitle, counter);
                     counter--;
                 }
             }

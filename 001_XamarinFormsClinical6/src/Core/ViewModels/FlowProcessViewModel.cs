@@ -378,9 +378,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 						{
 							foreach (var input in step.Inputs)
 							{
-								var _inputId = input.Id;
-
-								if (_inputId.ToString().Equals(resquestion.Key))
+								if (input.Id.ToString().Equals(resquestion.Key))
 								{
 									if (input.QuestionType == Clinical6SDK.Models.FlowQuestionType.MultipleChoice)
 									{
@@ -676,8 +674,6 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 				if (_savingFlow)
 					return;
 				_savingFlow = true;
-				var result = new Result<CommonDataModel<FlowAnswerResponse>, ErrorsModel>();
-				result.IsResponseSuccessful = true;
 				Flow.FlowDataGroup = InitParam.FlowDataGroup;
 
 				await Task.Delay(TimeSpan.FromSeconds(0.3));

@@ -93,9 +93,9 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 
         public bool VerifyEmail(string email)
         {
-            var email2 = email.ToLower();
+            var lowerCaseEmail = email.ToLower();
 			var regex = new System.Text.RegularExpressions.Regex(@"^(?(\"")(\"".+?(?<!\\)\""@)|(([0-9a-z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-z])@))(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-z][-\w]*[0-9a-z]*\.)+[a-z0-9][\-a-z0-9]{0,22}[a-z0-9]))$");
-			var match = regex.Match(email2);
+			var match = regex.Match(lowerCaseEmail);
             EmailErrorMessage = AppHelpers.Localized("ForgotPinEnterEmailViewModelInvalidEmailText");
 
             return match.Success;

@@ -41,7 +41,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
                 {
                     if (currentItem is object)
                     {
-                        var param = new GenericHtmlInitParam(((JsonApiModel)currentItem.Content).Title, currentItem.Content);
+                        var param = new GenericHtmlInitParam(currentItem.Content.Title, currentItem.Content);
                         _navigationService.Push<GenericHtmlViewModel, GenericHtmlInitParam>(param);
                     }
 
@@ -131,13 +131,13 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
                 ((ContentService)_contentService).BaseUrl = EnvironmentConfig.ApiRoot;
                 ((ContentService)_contentService).AuthToken = await new CacheService().GetAuthToken();
                 var results = await _contentService.Get("generic_html_page");
-                var sortedResult = new List<ContentCellViewModel>();
+                var contentCells = new List<ContentCellViewModel>();
 
                 foreach (var item in results)
                 {
-                    sortedResult.Add(new ContentCellViewModel(item));
+                    contentCells.Add(new ContentCellViewModel(item));
                 }
-                GenericHtmlList = new ObservableCollection<ContentCellViewModel>(sortedResult);
+                GenericHtmlList = new ObservableCollection<ContentCellViewModel>(contentCells);
 
 
             }

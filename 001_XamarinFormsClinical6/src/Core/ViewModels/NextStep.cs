@@ -26,7 +26,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
             }
             else
             {
-                conditions.Select(x => x).ToList().ForEach((c) =>
+                conditions.ToList().ForEach((c) =>
                 {
                     Criteria.Add(new StepCriteria(c.Criteria, c.Operator, c.Value));
                 });

@@ -23,7 +23,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 
         public Clinical6SDK.Helpers.Profile CurrentUserProfile
         {
-            get { return ((Clinical6SDK.Models.UserModel)clinical6.User)?.Profile; }
+            get { return clinical6.User?.Profile; }
         }
 
         public Clinical6SDK.Clinical6Instance clinical6 { get; private set; } = new Clinical6SDK.Clinical6Instance();
@@ -151,9 +151,8 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
 
         private async Task<IEnumerable<Clinical6SDK.Models.ConsentAvailableStrategyModel>> GetAvailableStrategies()
         {
-            var availableStrategies = await clinical6
+            return await clinical6
                 .GetChildren<System.Collections.Generic.List<Clinical6SDK.Models.ConsentAvailableStrategyModel>>(clinical6.User, new Clinical6SDK.Models.ConsentAvailableStrategyModel().Type);
-            return availableStrategies;
         }
     }
 }

@@ -138,8 +138,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels
                 await _userService.GetSites();
                 int.TryParse(SiteId, out resulSite);
             }
-            var vieweContacts = await service.GetChildren<System.Collections.Generic.List<Clinical6SDK.Helpers.SiteContact>>(new Site { Id = resulSite }, new Clinical6SDK.Helpers.SiteContact().Type);
-            return vieweContacts;
+            return await service.GetChildren<System.Collections.Generic.List<Clinical6SDK.Helpers.SiteContact>>(new Site { Id = resulSite }, new Clinical6SDK.Helpers.SiteContact().Type);
         }
     }
 }

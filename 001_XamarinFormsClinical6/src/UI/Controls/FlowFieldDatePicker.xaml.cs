@@ -158,15 +158,15 @@ public partial class FlowFieldDatePicker : FlowFieldGroup
 					// For other attribute names the first-dose time overrides shipment delivery
 					// when both exist, so the result is first dose, else shipment delivery, else
 					// today.
-					DateTime? shipmentDeliveryAt = new Clinical6Instance().User.Profile.ShipmentDeliveryAt;
-					if (shipmentDeliveryAt.HasValue)
+					DateTime? profileDate = new Clinical6Instance().User.Profile.ShipmentDeliveryAt;
+					if (profileDate.HasValue)
 					{
-						dateTime = shipmentDeliveryAt.Value.ToLocalTime();
+						dateTime = profileDate.Value.ToLocalTime();
 					}
-					shipmentDeliveryAt = new Clinical6Instance().User.Profile.FirstDoseTakenAt;
-					if (shipmentDeliveryAt.HasValue)
+					profileDate = new Clinical6Instance().User.Profile.FirstDoseTakenAt;
+					if (profileDate.HasValue)
 					{
-						dateTime = shipmentDeliveryAt.Value.ToLocalTime();
+						dateTime = profileDate.Value.ToLocalTime();
 					}
 				}
 			}

@@ -10,7 +10,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
 {
     public partial class FlowFieldDatePickerExtended : FlowFieldGroup
     {
-        public static readonly new BindableProperty DateProperty =
+        public static readonly new BindableProperty TimeProperty =
         BindableProperty.Create("Time", typeof(TimePicker), typeof(FlowFieldDatePicker), null, BindingMode.TwoWay);
 
 

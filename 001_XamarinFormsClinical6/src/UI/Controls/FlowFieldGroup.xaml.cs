@@ -138,7 +138,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                     var style = (Style)AppHelpers.GetResource("flowTitleStepDescription");
                     if (style != null)
                     {
-                        strColor = ((Color)style.Setters.Where(c => c.Property == (BindableProperty)Xamarin.Forms.Label.TextColorProperty).FirstOrDefault().Value).ToHex();
+                        strColor = ((Color)style.Setters.Where(c => c.Property == Xamarin.Forms.Label.TextColorProperty).FirstOrDefault().Value).ToHex();
                     }
                 }
                 catch

@@ -123,11 +123,11 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
 
                     try
                     {
-                        aChoice = (BindingContext as ChoiceStepInput).Choices?.Where(c => c.Code.ToString() == (value as FlowInputChoice).Code.ToString())?.FirstOrDefault() as FlowInputChoice;
+                        aChoice = (BindingContext as ChoiceStepInput).Choices?.Where(c => c.Code.ToString() == (value as FlowInputChoice).Code.ToString())?.FirstOrDefault();
                     }
                     catch
                     {
-                        aChoice = (BindingContext as ChoiceStepInput).Choices?.FirstOrDefault() as FlowInputChoice;
+                        aChoice = (BindingContext as ChoiceStepInput).Choices?.FirstOrDefault();
                     }
 
                     (BindingContext as ChoiceStepInput).Value = code;

@@ -71,17 +71,17 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                     {
                         selectedItem = (BindingContext as ChoiceStepInput)?.Choices?.FirstOrDefault();
                     }
-                    var e = (BindingContext as ChoiceStepInput);
-                    if (e != null) {
-                        e.Value = selectedItem?.Id.ToString();
+                    var choiceInput = (BindingContext as ChoiceStepInput);
+                    if (choiceInput != null) {
+                        choiceInput.Value = selectedItem?.Id.ToString();
                     }
                     Input.Value = selectedItem?.Id.ToString();
                 }
                 else
                 {
-                    var e = (BindingContext as StepInput);
-                    if (e != null) {
-                        e.Value = value;
+                    var stepInput = (BindingContext as StepInput);
+                    if (stepInput != null) {
+                        stepInput.Value = value;
                     }
                 }
                 Input.Validate();
@@ -272,8 +272,6 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
 
             slider.ValueChanged += (sender, e) =>
             {
-                
-                var newValue = e.NewValue;
                 ValueLabel.Text = slider.Value.ToString();
 
                 this.ValueLabel.TranslateTo(slider.Value * ((slider.Width - 36) / slider.Maximum) - floaterX, floaterY, 100, null);

@@ -62,13 +62,13 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
         {
             get
             {
-                string x = (string)GetValue(ValueProperty);
-                if (x == null)
+                string text = (string)GetValue(ValueProperty);
+                if (text == null)
                 {
                     return null;
                 }
 
-                Double.TryParse(x, out double value);
+                Double.TryParse(text, out double value);
                 return ((int)Math.Round(value)).ToString();
             }
             set
@@ -373,7 +373,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
 
                     float tickSize = tickLength / 2;
 
-                    SKPaint TickPaintText = new SKPaint
+                    SKPaint tickPaint = new SKPaint
                     {
                         Color = Color.FromHex("#979797").ToSKColor(),
                         IsAntialias = true,
@@ -389,7 +389,7 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
                     float endx = offsetPoints1.X + (scale.X * tickSize);
                     float endy = starty;
 
-                    canvas.DrawLine(startx, starty, endx, endy, TickPaintText);
+                    canvas.DrawLine(startx, starty, endx, endy, tickPaint);
                 }
 
                 if (labelTick)
@@ -701,8 +701,6 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
 
                 x_stpVert.ValueChanged += (sender, e) =>
                 {
-
-                    _ = e.NewValue;
                     x_accNumber.Text = x_stpVert.Value.ToString();
                     x_accNumber.TranslateTo(floaterX, (x_stpVert.Maximum - (floaterScaleFudgeY * (x_stpVert.Width - x_stpVert.Height)) * (x_stpVert.Value / x_stpVert.Maximum)) + floaterY, 100);
                 };
@@ -719,8 +717,6 @@ namespace Xamarin.Forms.Clinical6.UI.Controls
 
                 x_stpVertSmall.ValueChanged += (sender, e) =>
                 {
-
-                    _ = e.NewValue;
                     x_accNumber.Text = x_stpVert.Value.ToString();
                     x_accNumber.TranslateTo(floaterX, (x_stpVert.Maximum - (floaterScaleFudgeY * (x_stpVert.Width - x_stpVert.Height)) * (x_stpVert.Value / x_stpVert.Maximum)) + floaterY, 100);
                 };

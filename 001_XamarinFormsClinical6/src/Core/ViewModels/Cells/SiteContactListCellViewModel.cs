@@ -16,7 +16,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels.Cells
 			this.contact = contact;
 		}
 
-		public Site GetSite
+		public Site Site
 		{
 			get { return contact.Site; }
 		}

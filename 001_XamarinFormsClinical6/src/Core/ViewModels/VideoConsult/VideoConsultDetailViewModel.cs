@@ -36,7 +36,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels.VideoConsult
         public static INavigation AppNavigation { get; internal set; }
         public ActionTracker LoadDataAction { get; }
         public ActionTracker NavigateToRoomAction { get; }
-        private bool _loadingData = false;
+        private bool _dataLoaded = false;
         public readonly ICacheService _cacheService;
 
         public VideoConsultDetailViewModel(INavigationService navigationService, ICacheService cacheService) : base(navigationService)
@@ -50,13 +50,13 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels.VideoConsult
         {
             get
             {
-                return _loadingData;
+                return _dataLoaded;
             }
             set
             {
-                if (_loadingData!=value)
+                if (_dataLoaded!=value)
                 {
-                    _loadingData = value;
+                    _dataLoaded = value;
                     OnPropertyChanged("DataLoaded");
                 }
             }
@@ -74,10 +74,10 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels.VideoConsult
         {
             if (Device.RuntimePlatform==Device.Android)
             {
-                IPermissionManager perMissionManager = DependencyService.Get<IPermissionManager>();
+                IPermissionManager permissionManager = DependencyService.Get<IPermissionManager>();
 
-                bool Loalo = perMissionManager.CheckPermissions();
-                if (Loalo)
+                bool hasPermissions = permissionManager.CheckPermissions();
+                if (hasPermissions)
                 {
                    await LoadVc();
 
@@ -92,7 +92,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels.VideoConsult
 
         public async Task LoadDataActionTask()
         {
-            var _provider = new Clinical6SDK.Services.GenericJsonHttpService();
+            var provider = new Clinical6SDK.Services.GenericJsonHttpService();
 
             Options option = new Options()
             {
@@ -104,9 +104,9 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels.VideoConsult
 
             try
             {
-                var resp = await _provider.Insert<DocumentRoot<VideoConsultationJoin>>(data, option);
-                var Consultations = resp.Data;
-                Consultations.Meta = new VideoConsultationJoinMeta();
+                var resp = await provider.Insert<DocumentRoot<VideoConsultationJoin>>(data, option);
+                var consultationJoin = resp.Data;
+                consultationJoin.Meta = new VideoConsultationJoinMeta();
 
                 if (resp.Meta != null)
                 {
@@ -117,10 +117,10 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels.VideoConsult
                     JToken jointoken = sessionInfo.GetOrDefault("join_token", string.Empty);
 
 
-                    Consultations.Meta.ApiKey = apikey.ToString();
-                    Consultations.Meta.JoinToken = jointoken.ToString();
-                    InitParam.Video.Join = Consultations;
-                    InitParam.Video.Join.session_identity = Consultations.attributes.session_identity;
+                    consultationJoin.Meta.ApiKey = apikey.ToString();
+                    consultationJoin.Meta.JoinToken = jointoken.ToString();
+                    InitParam.Video.Join = consultationJoin;
+                    InitParam.Video.Join.session_identity = consultationJoin.attributes.session_identity;
                     DataLoaded = true;
 
                 }

@@ -81,7 +81,6 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels.VideoConsult
             {
                 if (value != null)
                 {
-                    bool bol = value.Selected;
                     _selectedItem = value;
                     NavigateConsultAction.Run();
                     _selectedItem = null;
@@ -224,16 +223,16 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels.VideoConsult
         {
             if (SelectedItem.VideoConsult.VideoStatus == VideoStatus.started_uploading || SelectedItem.VideoConsult.VideoStatus == VideoStatus.uploaded)
             {
-                IPermissionManager perMissionManager = DependencyService.Get<IPermissionManager>();
+                IPermissionManager permissionManager = DependencyService.Get<IPermissionManager>();
 
-                bool Loalo = await perMissionManager.CheckPermissionsAscyn();
+                bool hasPermissions = await permissionManager.CheckPermissionsAscyn();
 
-                Loalo = await perMissionManager.CheckPermissionsAscyn();
+                hasPermissions = await permissionManager.CheckPermissionsAscyn();
 
-                if (!Loalo) Loalo = await perMissionManager.CheckPermissionsAscyn();
+                if (!hasPermissions) hasPermissions = await permissionManager.CheckPermissionsAscyn();
 
 
-                if (Loalo)
+                if (hasPermissions)
                 {
                    await RequetsToken(SelectedItem);
                 }
@@ -245,7 +244,7 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels.VideoConsult
             IsBusy = true;
             try
             {
-                var _provider = new Clinical6SDK.Services.GenericJsonHttpService();
+                var provider = new Clinical6SDK.Services.GenericJsonHttpService();
 
                 Options option = new Options()
                 {
@@ -255,9 +254,9 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels.VideoConsult
                 var data = "{\u2028                'data':{\u2028                    'type':'video_consultation__event',\u2028                    'attributes':{'event_type':'start_event'},\u2028                    'relationships':{\u2028                        'consultation':{\u2028                            'data':{\u2028                                'id':"+ Video.VideoConsult.Id +",\u2028                                'type':'video_consultation__consultations'\u2028                            }\u2028                        }\u2028                    }\u2028                }\u2028            }";
 
 
-                var resp = await _provider.Insert<DocumentRoot<VideoConsultationJoin>>(data, option);
-                var Consultations = resp.Data;
-                Consultations.Meta = new VideoConsultationJoinMeta();
+                var resp = await provider.Insert<DocumentRoot<VideoConsultationJoin>>(data, option);
+                var consultationJoin = resp.Data;
+                consultationJoin.Meta = new VideoConsultationJoinMeta();
 
                 if (resp.Meta != null)
                 {
@@ -265,14 +264,14 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels.VideoConsult
                     var sessionInfo = resp.Meta;
 
                     JToken apikey = sessionInfo.GetOrDefault("api_key", string.Empty);
-                    string jointoken = Consultations.attributes.Token;
+                    string jointoken = consultationJoin.attributes.Token;
 
 
-                    Consultations.Meta.ApiKey = apikey.ToString();
-                    Consultations.Meta.JoinToken = jointoken.ToString();
+                    consultationJoin.Meta.ApiKey = apikey.ToString();
+                    consultationJoin.Meta.JoinToken = jointoken.ToString();
 
-                    Video.Join = Consultations;
-                    Video.Join.session_identity = Consultations.attributes.session_identity;
+                    Video.Join = consultationJoin;
+                    Video.Join.session_identity = consultationJoin.attributes.session_identity;
 
                     await _cacheService.SaveVideoSession(Video.VideoConsult.Id.ToString());
                     await _cacheService.SaveDateVideoSession(DateTime.UtcNow.Ticks.ToString());
@@ -281,9 +280,9 @@ namespace Xamarin.Forms.Clinical6.Core.ViewModels.VideoConsult
                 }
 
             }
-            catch (Exception vv)
+            catch (Exception ex)
             {
-                Console.WriteLine(vv);
+                Console.WriteLine(ex);
 
             }
             IsBusy = false;
