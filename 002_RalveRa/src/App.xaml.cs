@@ -6,6 +6,7 @@ using Clinical6SDK.Services;
 using Clinical6SDK.Services.Requests;
 using Device = Xamarin.Forms.Device;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Clinical6.Core;
 using Xamarin.Forms.Clinical6.Core.Services;
 using Xamarin.Forms.Clinical6.ViewModels;

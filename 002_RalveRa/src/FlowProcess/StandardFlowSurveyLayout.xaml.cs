@@ -147,7 +147,7 @@ namespace RalveRa.FlowProcess
                             Value = Color.White
                         };
 
-                        Setter buttonNextValidS = new Setter
+                        Setter buttonNextValidEnabled = new Setter
                         {
                             Property = Button.IsEnabledProperty,
                             Value = true,
@@ -155,7 +155,7 @@ namespace RalveRa.FlowProcess
 
                         buttonNextValidated.Setters.Add(buttonNextValid);
                         buttonNextValidated.Setters.Add(buttonNextValidText);
-                        buttonNextValidated.Setters.Add(buttonNextValidS);
+                        buttonNextValidated.Setters.Add(buttonNextValidEnabled);
 
                         DataTrigger buttonNextValidatedFalse = new DataTrigger(typeof(Button))
                         {
@@ -175,7 +175,7 @@ namespace RalveRa.FlowProcess
                             Property = Button.TextColorProperty,
                             Value = AppHelpers.GetResource<Color>("ButtonDisabledText")
                         };
-                        Setter buttonNextInValidS = new Setter
+                        Setter buttonNextInValidEnabled = new Setter
                         {
                             Property = Button.IsEnabledProperty,
                             Value = false,
@@ -183,7 +183,7 @@ namespace RalveRa.FlowProcess
 
                         buttonNextValidatedFalse.Setters.Add(buttonNextInValid);
                         buttonNextValidatedFalse.Setters.Add(buttonNextInValidText);
-                        buttonNextValidatedFalse.Setters.Add(buttonNextInValidS);
+                        buttonNextValidatedFalse.Setters.Add(buttonNextInValidEnabled);
 
                         buttonNext.Triggers.Add(buttonNextValidated);
                         buttonNext.Triggers.Add(buttonNextValidatedFalse);

@@ -204,8 +204,8 @@ namespace RalveRa.ViewModels
 
                 if (firstInput != null && firstInput.Isvalidated && firstInput.Style == FlowInputStyle.Selecthor)
                 {
-                    var intropExpMonthText = firstInput.Choices?.Where(c => c.Id == (int.Parse(firstInput?.Value))).FirstOrDefault()?.Body;
-                    CurrentStep.Inputs.LastOrDefault().ChangeRange?.Invoke(intropExpMonthText);
+                    var selectedChoiceText = firstInput.Choices?.Where(c => c.Id == (int.Parse(firstInput?.Value))).FirstOrDefault()?.Body;
+                    CurrentStep.Inputs.LastOrDefault().ChangeRange?.Invoke(selectedChoiceText);
                 }
 
                 var code = firstInput?.Code;
@@ -219,8 +219,8 @@ namespace RalveRa.ViewModels
                     var startTime = stepInputs?.FirstOrDefault();
                     var endTime = stepInputs?.LastOrDefault();
 
-                    var parsedMinValue = TimeSpan.TryParse(startTime?.Value, out TimeSpan startTimeMinValdation);
-                    var parsedMaxVale = TimeSpan.TryParse(endTime?.Value, out TimeSpan endTimeMaxValdation);
+                    var parsedStartTime = TimeSpan.TryParse(startTime?.Value, out TimeSpan startTimeValue);
+                    var parsedEndTime = TimeSpan.TryParse(endTime?.Value, out TimeSpan endTimeValue);
 
                     startTime.ErrorMessage = endTime.ErrorMessage = AppHelpers.Localized("TimeEntryValidationError");
 
@@ -234,17 +234,17 @@ namespace RalveRa.ViewModels
                     var endTimeErrorMessage = string.Format(endTime.ErrorMessage, ((new DateTime()) + (endMinTime)).ToString("hh:mm tt"), ((new DateTime()) + (endMaxTime)).ToString("hh:mm tt"));
                     endTime.ErrorMessage = endTimeErrorMessage;
 
-                    if (parsedMinValue)
+                    if (parsedStartTime)
                     {
-                        endTime.DependentValue = startTimeMinValdation.ToString();
+                        endTime.DependentValue = startTimeValue.ToString();
                     }
 
-                    if (parsedMinValue && parsedMaxVale && endTimeMaxValdation < startTimeMinValdation)
+                    if (parsedStartTime && parsedEndTime && endTimeValue < startTimeValue)
                     {
                         endTime.ErrorMessage = AppHelpers.Localized("SprayValidationError");
                         endTime.IsErrorMessageVisible = true;
                     }
-                    else if (parsedMaxVale && (endTimeMaxValdation < endMinTime || endTimeMaxValdation > endMaxTime))
+                    else if (parsedEndTime && (endTimeValue < endMinTime || endTimeValue > endMaxTime))
                     {
                         endTime.ErrorMessage = endTimeErrorMessage;
                         endTime.IsErrorMessageVisible = true;

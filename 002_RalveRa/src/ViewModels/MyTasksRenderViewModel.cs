@@ -185,18 +185,18 @@ namespace RalveRa.ViewModels
             }
         }
 
-        private int _weekTitle;
+        private int _weekNumber;
         public int WeekNumber
         {
             get
             {
-                return _weekTitle;
+                return _weekNumber;
             }
             set
             {
-                if (_weekTitle != value)
+                if (_weekNumber != value)
                 {
-                    _weekTitle = value;                 
+                    _weekNumber = value;                 
                     OnPropertyChanged("WeekNumber");
                     OnPropertyChanged("WeekTitle");
                 }
@@ -301,8 +301,8 @@ namespace RalveRa.ViewModels
         {
             SiteMember = (int)Application.Current.Properties["SiteMember"];
             await LoadData(SiteMember);
-            var getConsentStatus = string.IsNullOrEmpty(Settings.GetProperty("ConsetStatus")) ? "consent_not_complete" : Settings.GetProperty("ConsetStatus");
-            IsConsentRequired = getConsentStatus.ToLower() == "consent_complete" ? false : true;
+            var consentStatus = string.IsNullOrEmpty(Settings.GetProperty("ConsetStatus")) ? "consent_not_complete" : Settings.GetProperty("ConsetStatus");
+            IsConsentRequired = consentStatus.ToLower() == "consent_complete" ? false : true;
             await ViewSiteTask();
             await RefreshStatus.Run();
         }
@@ -364,20 +364,19 @@ namespace RalveRa.ViewModels
 
         public async Task LoadConsentStatusData()
         {
-            var token = string.Empty;
+            var email = string.Empty;
             try
             {
-                token = await Xamarin.Essentials.SecureStorage.GetAsync("NewSavedEmail");
+                email = await Xamarin.Essentials.SecureStorage.GetAsync("NewSavedEmail");
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
             }
 
-            var parameters = _apiRequestFactory.GetRegistrationStatusRequest(token);
-            var serviceCMU = new Clinical6MobileUserService();
-            serviceCMU.BaseUrl = EnvironmentConfig.ApiRoot;
-            Clinical6MobileUserService client = serviceCMU;
+            var parameters = _apiRequestFactory.GetRegistrationStatusRequest(email);
+            var client = new Clinical6MobileUserService();
+            client.BaseUrl = EnvironmentConfig.ApiRoot;
             client.AuthToken = await _cacheService.GetAuthToken();
 
             try
@@ -441,7 +440,7 @@ namespace RalveRa.ViewModels
                         {
                             if (subTaskOccurence.Taskable.Type == "c6__flow_connections" && subTaskOccurence.Status != "completed" && subTaskOccurence.Status != "expired" && subTaskOccurence.Status != "skipped")
                             {
-                                var flowConnection = ((FlowConnection)subTaskOccurence.Taskable).Flow;
+                                var flow = ((FlowConnection)subTaskOccurence.Taskable).Flow;
                                 FlowItemModel newItem = new FlowItemModel();
                                 newItem.Name = subTaskOccurence.SubTaskDefinition.Title;
                                 if (!string.IsNullOrEmpty(subTaskOccurence.SubTaskDefinition.Body))
@@ -455,7 +454,7 @@ namespace RalveRa.ViewModels
                                 }
 
                                 newItem.ButtonTitle = subTaskOccurence.SubTaskDefinition.Button;
-                                newItem.PermanentLink = flowConnection.Id.ToString(); 
+                                newItem.PermanentLink = flow.Id.ToString(); 
                                 newItem.Task = subTaskOccurence;
                                 newFlows.Add(newItem);
                             }
@@ -605,8 +604,7 @@ namespace RalveRa.ViewModels
                 {
                     IsLoading = true;
                     var flowItem = cell as FlowItemModel;
-                    var tempId = await _cacheService.GetUserId();
-                    var idUser = Convert.ToInt32(tempId);
+                    var idUser = Convert.ToInt32(await _cacheService.GetUserId());
 
                     var occurrence = flowItem.Task;
                     var flow = ((FlowConnection)occurrence.Taskable).Flow;
@@ -822,13 +820,13 @@ namespace RalveRa.ViewModels
 
         private void ProcessNotifications(IEnumerable<Notification> sortedNotifications)
         {
-            var archivedNotifications = sortedNotifications?.Where(x => !x.ArchivedAt.HasValue);
-            if (archivedNotifications == null || !archivedNotifications.Any())
+            var unarchivedNotifications = sortedNotifications?.Where(x => !x.ArchivedAt.HasValue);
+            if (unarchivedNotifications == null || !unarchivedNotifications.Any())
             {
                 return;
             }
 
-            var listNotification = archivedNotifications.ToList();
+            var listNotification = unarchivedNotifications.ToList();
             List<Swipeable> Notifications = new List<Swipeable>();
             listNotification.ForEach(x =>
             {
@@ -843,11 +841,11 @@ namespace RalveRa.ViewModels
 
             int badgeNumber = Notifications.Where(x => !(((Notification)x.Item).ReadAt.HasValue)).Count();
 
-            var ind = MainService.HomePage?.Value as DashboardMasterPage;
+            var dashboard = MainService.HomePage?.Value as DashboardMasterPage;
 
-            if (ind != null)
+            if (dashboard != null)
             {
-                var tab = (ind.Detail as NavigationPage)?.CurrentPage as DashboardTabPage;
+                var tab = (dashboard.Detail as NavigationPage)?.CurrentPage as DashboardTabPage;
                 tab?.DashboardTabPageBadgeEvent(null, badgeNumber);
             }
         }
